@@ -1,0 +1,168 @@
+using Microsoft.Extensions.DependencyInjection;
+using LorraLix.Data;
+using LorraLix.Models;
+using Path = System.IO.Path;
+
+
+namespace EvleLia;
+
+public partial class App : Application
+{
+    #region Methods
+    
+    /// <summary>
+    /// Chooses the start page from saved settings before the window is built: a settings version
+    /// token that doesn't match the expected one goes to the update page, an empty EULA value goes
+    /// to the licence page, otherwise the main page.
+    /// </summary>
+    protected override Window CreateWindow(IActivationState? activationState)
+    {
+        // Throws if ISettingsLoader is not registered, because GetService returns null and the
+        // null-forgiving operator doesn't stop that.
+        var settingsLoader =
+            ServiceProvider.GetService<ISettingsLoader>()!;
+        var settings = settingsLoader.LoadSettings();
+
+        const int height = 978;
+        const int width = 1333;
+
+        var appShell = new AppShell();
+
+        // The GoToAsync calls are not awaited, so navigation starts before the window exists.
+        if (settings.VersionToken != "E517ABE6-51E2-4E63-ACE1-65DCBAA59024")
+            appShell.GoToAsync("//UpdatePage");
+        else if (settings.EULA == string.Empty)
+            appShell.GoToAsync("//EULAPage");
+        else
+            appShell.GoToAsync("//MainPage");
+
+        // Minimum and maximum equal the size, so the user can't resize the window; it stays 1333
+        // by 978.
+        var window = new Window(appShell)
+        {
+            Height = height,
+            Width = width,
+            MinimumHeight = height,
+            MinimumWidth = width,
+            MaximumHeight = height,
+            MaximumWidth = width
+        };
+        
+        return window;
+    }
+    
+    #endregion
+
+    private class LocalSettings
+    {
+        #region Methods
+
+        /// <summary>
+        /// Creates the folders under Documents/Pelmerex and copies each bundled file only when it is
+        /// missing, so existing user copies are never overwritten.
+        /// </summary>
+        public static void SetLocalData()
+        {
+            var pelmerexTempFolderPath = string.Empty;
+            var pelmerexDBFolderPath = string.Empty;
+            var resourcesPath = string.Empty;
+            var excludeFilePath = string.Empty;
+            var eulaHtmlPath = string.Empty;
+            var pelmerexDBFilePath = string.Empty;
+            var pelmerexDBResourceFileName = "PelmerexData.db";
+
+
+            var myDocumentsFolderPath = Environment
+                .GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+
+            var pelmerexFolderPath = Path.Combine(
+                myDocumentsFolderPath,
+                "Pelmerex");
+            
+            resourcesPath = Path.Combine(
+                myDocumentsFolderPath,
+                "Pelmerex", "Resources");
+            
+            pelmerexTempFolderPath = Path.Combine(
+                myDocumentsFolderPath,
+                "Pelmerex",
+               "PelmerexTemp");
+            
+            pelmerexDBFolderPath = Path.Combine(
+                myDocumentsFolderPath,
+                "Pelmerex",
+                "PelmerexDB");
+
+            
+            var contentPath = Path.Combine(
+                Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+                "Library/Services/EvleLialication.workflow", 
+                "Contents");
+
+            
+            var quickLookFolderPath = Path.Combine(
+                contentPath,
+                "QuickLook");
+            
+            pelmerexDBFilePath = Path.Combine(
+                pelmerexDBFolderPath, 
+                pelmerexDBResourceFileName);
+            
+            // The Resources folder must exist before its files are opened for writing.
+            Directory.CreateDirectory(resourcesPath);
+            
+            excludeFilePath = Path.Combine(resourcesPath,
+                "Exclude_Unity.txt");
+            
+            if (!File.Exists(excludeFilePath))
+            {
+                SetLocalDirectory("Exclude_Unity.txt", excludeFilePath);
+            }
+
+            eulaHtmlPath = Path.Combine(resourcesPath,
+                "eula.html");
+            
+            if (!File.Exists(eulaHtmlPath))
+            {
+                SetLocalDirectory("eula.html", eulaHtmlPath);
+            }
+
+            Directory.CreateDirectory(pelmerexTempFolderPath);
+            
+            // The database folder must exist before the database file is copied into it.
+            Directory.CreateDirectory(pelmerexDBFolderPath);
+            
+            if (!File.Exists(pelmerexDBFilePath))
+            {
+                SetLocalDirectory(pelmerexDBResourceFileName, pelmerexDBFilePath);
+            }
+        }
+        
+        /// <summary>
+        /// Copies a packaged app file to a device path in 1024-byte chunks, blocking until the
+        /// async package open finishes.
+        /// </summary>
+        public static void SetLocalDirectory(string resourceFileName, string deviceFile)
+        {
+            // OpenWrite keeps longer existing content beyond the written length; callers only call
+            // this for files that don't exist.
+            using var output = File.OpenWrite(deviceFile);
+            using var stream = Task.Run(async () => await FileSystem.OpenAppPackageFileAsync(resourceFileName)).ConfigureAwait(false).GetAwaiter().GetResult();
+            using var writer = new BinaryWriter(output);
+            using var reader = new BinaryReader(stream);
+            
+            var currentToWrite = 0;
+            var bytesToRead = 1024;
+            var content = new byte[bytesToRead];
+            
+            // ReadBytes returns an empty array at end of stream, which ends the loop.
+            while ((content = reader.ReadBytes(bytesToRead)).Length > 0)
+            {
+                currentToWrite = content.Length;
+
+                writer.Write(content);
+            }
+        }
+        #endregion
+    }
+}
