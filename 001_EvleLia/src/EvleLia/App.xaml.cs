@@ -8,6 +8,23 @@ namespace EvleLia;
 
 public partial class App : Application
 {
+    #region Constructors
+
+    public App()
+    {
+        InitializeComponent();
+
+        LocalSettings.SetLocalData();
+    }
+
+    #endregion
+
+    #region Properties
+
+    IServiceProvider ServiceProvider => IPlatformApplication.Current!.Services;
+
+    #endregion
+
     #region Methods
     
     /// <summary>

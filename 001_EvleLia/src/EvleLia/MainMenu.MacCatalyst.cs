@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using EvleLia.Resources.Languages;
 using System.Web;
 using EvleLia.Controls;
 using EvleLia.Helper;

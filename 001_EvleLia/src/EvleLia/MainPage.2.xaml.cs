@@ -1,17 +1,12 @@
 using EvleLia.Helper;
 using EvleLia.Models;
 using EvleLia.PlatformsInterfaces;
-using PelmerexLink.Communications;
-using PelmerexLink.Contracts.Responses;
-using PelmerexLink.Contracts.Results;
 using PelmerexLink.Helper;
 using PelmerexLink.Models;
 using PelmerexLink.Projects;
-using PelmerexLink.Requests;
 using PelmerexLink.Transfers;
 using PelmerexProcessor.Transfer.Models;
 using LorraLix.Logging;
-using PelmerexUpdater;
 using PelmerexWorkController.Models;
 
 namespace EvleLia

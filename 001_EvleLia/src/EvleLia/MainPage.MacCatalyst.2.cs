@@ -14,28 +14,14 @@ using EvleLia.Models;
 using PelmerexLink.Helper;
 using PelmerexLink.Models;
 using PelmerexLink.Transfers;
-using PelmerexLink.Transforms.Invite;
-using PelmerexProcessor.Archive;
-using PelmerexProcessor.Archive.Models;
-using PelmerexProcessor.Hash;
-using PelmerexProcessor.Models;
 using PelmerexProcessor.Transfer.Models;
 using LorraLix.Models;
-using LorraLix.Helper;
 using LorraLix.Logging;
 using PelmerexWorkController.Models;
-using PelmerexUpdater;
-using static EvleLia.Popup.PopupSupport;
-using static EvleLia.Translation.Resources.Translator;
 using Color = Microsoft.Maui.Graphics.Color;
-using EvleLia.Animation;
 using System.Collections.Concurrent;
 using System.Web;
-using PelmerexUpdater.Model;
-using EvleLia.Platforms.MacCatalyst;
-using EvleLia.Popup;
 using Microsoft.Maui.Platform;
-using static EvleLia.Helper.CallPageHelper;
 
 namespace EvleLia;
 

@@ -1,11 +1,9 @@
 using EvleLia.Controls;
-using EvleLia.Extensions;
 using EvleLia.Helper;
 using EvleLia.Models;
 using PelmerexLink.Authentication;
 using PelmerexLink.Helper;
 using PelmerexLink.Language;
-using PelmerexLink.Language.Models;
 using PelmerexLink.Models;
 using PelmerexLink.Product;
 using PelmerexLink.Product.Models;

@@ -3,8 +3,6 @@ using Microsoft.Extensions.Logging;
 using PelmerexLink.Models;
 using PelmerexProcessor;
 using LorraLix.Models;
-using LorraLix.Services;
-using PelmerexUpdater;
 using PelmerexWorkController;
 
 namespace EvleLia

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using EvleLia.Controls;
 using EvleLia.Helper;
 using EvleLia.Models;
-using EvleLia.MonoFunctions;
 using EvleLia.PlatformsInterfaces;
 using PelmerexLink.Helper;
 using PelmerexLink.Language;

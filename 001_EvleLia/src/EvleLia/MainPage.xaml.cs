@@ -7,7 +7,6 @@ using PelmerexProcessor;
 
 using LorraLix;
 using LorraLix.Logging;
-using LorraLix.Miscellaneous;
 using LorraLix.Models;
 using LorraLix.Models.Configurations;
 
@@ -17,7 +16,6 @@ using EvleLia.Models;
 
 using static PelmerexLink.Language.UILanguageEnglish;
 
-using static PelmerexProcessor.ProcessEnums;
 
 
 namespace EvleLia;
@@ -107,6 +105,9 @@ public partial class MainPage : ContentPage
     Thread? _fullCheckEventProcessThread;
     //
     Thread? _realtimeEventProcessThread;
+    //
+    // The services registered in MauiProgram.
+    IServiceProvider ServiceProvider => IPlatformApplication.Current!.Services;
 
     /// <summary>
     /// Action button hover.

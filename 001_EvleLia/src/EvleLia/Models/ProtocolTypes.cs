@@ -1,0 +1,11 @@
+namespace EvleLia.Models;
+
+/// <summary>
+/// The kinds of pelmerex:// links the app opens.
+/// </summary>
+public enum ProtocolTypes
+{
+    FullRegistration,
+    ShareFolder,
+    OpenFolder
+}

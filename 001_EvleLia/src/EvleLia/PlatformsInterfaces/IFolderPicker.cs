@@ -1,0 +1,9 @@
+namespace EvleLia.PlatformsInterfaces;
+
+/// <summary>
+/// Lets the user pick a folder; null or empty when cancelled.
+/// </summary>
+public interface IFolderPicker
+{
+    Task<string?> PickFolderAsync();
+}

@@ -1,0 +1,15 @@
+namespace PelmerexLink.Models;
+
+/// <summary>
+/// Whether the last transfer of a project ended in a critical error.
+/// </summary>
+public class LastTransferCriticalModel
+{
+    #region Properties
+
+    public bool IsCritical { get; set; }
+
+    public string ErrorStatus { get; set; } = string.Empty;
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+using LorraLix.Models;
+using PelmerexLink.Product.Models;
+
+namespace PelmerexLink.Product;
+
+/// <summary>
+/// Asks the server for the latest version of the app.
+/// </summary>
+public interface IUpdateChecker
+{
+    Task<UpdateCheckResult> CheckForUpdateAsync(Settings settings);
+}

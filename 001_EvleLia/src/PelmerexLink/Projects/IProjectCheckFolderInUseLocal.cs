@@ -1,0 +1,9 @@
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Tells whether a folder is already a project folder.
+/// </summary>
+public interface IProjectCheckFolderInUseLocal
+{
+    bool FolderInUse(string folder);
+}

@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Whether the last transfer of a project ended in a critical error.
+/// </summary>
+public interface IProjectCheckLastTransferCriticalLocal
+{
+    LastTransferCriticalModel LastTransferCriticalData(string projectUserToken);
+}

@@ -1,0 +1,12 @@
+using LorraLix.Models;
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Fetches a project's new download items from the server into the local store.
+/// </summary>
+public interface IProjectDownloadItemsRetrieveExternal
+{
+    Task RetrieveAsync(ProjectModel project, Settings settings);
+}

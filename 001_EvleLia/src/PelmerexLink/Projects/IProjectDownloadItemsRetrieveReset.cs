@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Clears a project's download token, so the next fetch starts from the beginning.
+/// </summary>
+public interface IProjectDownloadItemsRetrieveReset
+{
+    Task ResetTokenAsync(ProjectModel project);
+}

@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The folder and file counts and total size of a project.
+/// </summary>
+public interface IProjectGetSizeLocal
+{
+    Task<ProjectSizeModel> GetProjectSizeAsync(string projectUserToken);
+}

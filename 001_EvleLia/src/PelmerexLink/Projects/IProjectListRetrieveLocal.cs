@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The projects stored on this device.
+/// </summary>
+public interface IProjectListRetrieveLocal
+{
+    IEnumerable<ProjectModel> GetProjects();
+}

@@ -1,0 +1,9 @@
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The bytes of a project's files that changed since the last upload.
+/// </summary>
+public interface IProjectStorageChangeLocal
+{
+    long GetTotalSize(string projectUserToken);
+}

@@ -1,0 +1,9 @@
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Stores whether a project sends e-mails about its transfers.
+/// </summary>
+public interface IProjectUpdateEmailStatusLocal
+{
+    Task SetSendEmailsAsync(string projectUserToken, bool sendEmails);
+}

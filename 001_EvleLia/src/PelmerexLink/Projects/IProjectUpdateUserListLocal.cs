@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Replaces the stored user list of a project.
+/// </summary>
+public interface IProjectUpdateUserListLocal
+{
+    void UpdateUsers(string projectUserToken, List<ProjectUserModel> users);
+}

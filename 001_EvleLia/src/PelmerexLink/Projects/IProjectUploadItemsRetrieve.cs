@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The files of a project that wait to be uploaded.
+/// </summary>
+public interface IProjectUploadItemsRetrieve
+{
+    Task<IEnumerable<ProjectTransferItemModel>> RetrieveAsync(ProjectModel project);
+}

@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The stored users of a project.
+/// </summary>
+public interface IProjectUserListRetrieveLocal
+{
+    Task<IEnumerable<ProjectUserModel>> RetrieveAsync(ProjectModel project);
+}

@@ -1,0 +1,11 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The transfers of a project's users.
+/// </summary>
+public interface IProjectUserUsageRetrieveLocal
+{
+    Task<List<ProjectUserUsage>> RetrieveAsync(ProjectModel project);
+}

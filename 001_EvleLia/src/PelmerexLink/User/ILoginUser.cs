@@ -1,0 +1,13 @@
+using LorraLix.Models;
+
+namespace PelmerexLink.User;
+
+/// <summary>
+/// Logs the user in to the server and out again.
+/// </summary>
+public interface ILoginUser
+{
+    Task<bool> LogInAsync(string email, string password, Settings settings);
+
+    Task<bool> LogOutAsync();
+}

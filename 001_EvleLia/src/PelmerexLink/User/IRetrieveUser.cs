@@ -1,0 +1,13 @@
+using PelmerexLink.Models;
+
+namespace PelmerexLink.User;
+
+/// <summary>
+/// Gets the user's details: the stored copy, or a fresh copy from the server.
+/// </summary>
+public interface IRetrieveUser
+{
+    UserModel RetrieveUserData();
+
+    Task<UserModel> RetrieveUserDataAsync();
+}
