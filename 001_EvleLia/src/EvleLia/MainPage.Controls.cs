@@ -36,20 +36,12 @@ public partial class MainPage
 #region Radio Buttons And Checkboxes
 
     /// <summary>
-    /// The file or Unity transfer type was clicked. The share rows keep the access levels
-    /// chosen so far, although ProcessRadioWithTextClicked unchecks every radio button.
+    /// The file or Unity transfer type was clicked.
     /// </summary>
     private void OnRadioWithTextClicked(object sender, EventArgs e)
     {
-        if (sender is not ZPRadioButton clickedButton)
-            return;
-        var rowChoices = Content.GetVisualTreeDescendants()
-            .OfType<ZPRadioButton>()
-            .Where(button => button.Checked && button != TransferTypeFileBtn && button != TransferTypeUnityBtn)
-            .ToList();
-        ProcessRadioWithTextClicked(clickedButton);
-        foreach (var rowChoice in rowChoices)
-            ProcessRadioCheckboxClicked(rowChoice);
+        if (sender is ZPRadioButton clickedButton)
+            ProcessRadioWithTextClicked(clickedButton);
     }
 
     /// <summary>

@@ -168,6 +168,7 @@ namespace EvleLia
                                 {
                                     await ResetRunningTransferDisplayAsync(transferStatusGetter);
                                     _runningTransfer = UploadDownloadAvailable.FirstOrDefault(item => item.ProjectUserToken == transferStatus.ProjectUserToken);
+                                    (transferStatus.SyncType == TransferTypes.Upload ? _runningTransfer?.UploadData : _runningTransfer?.DownloadData)?.SetTransferAmount(transferStatus.TransferSize);
                                     _settingUpTransfer = false;
                                 });
 

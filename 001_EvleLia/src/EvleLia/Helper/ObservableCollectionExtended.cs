@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 namespace EvleLia.Helper;
 
 /// <summary>
-/// An observable collection that worker threads may change: each change is made on the main
+/// An observable collection that worker threads may change: each change is made on the UI
 /// thread, where bound lists expect it.
 /// </summary>
 public class ObservableCollectionExtended<T> : ObservableCollection<T>
@@ -18,13 +18,14 @@ public class ObservableCollectionExtended<T> : ObservableCollection<T>
 
     private static void OnMainThread(Action change)
     {
-        if (MainThread.IsMainThread)
+        var dispatcher = Application.Current?.Dispatcher;
+        if (dispatcher == null || !dispatcher.IsDispatchRequired)
         {
             change();
         }
         else
         {
-            MainThread.InvokeOnMainThreadAsync(change).GetAwaiter().GetResult();
+            dispatcher.DispatchAsync(change).GetAwaiter().GetResult();
         }
     }
 

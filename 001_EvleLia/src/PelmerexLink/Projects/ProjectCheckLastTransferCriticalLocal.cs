@@ -1,0 +1,35 @@
+using LorraLix.DataAccess;
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// Reads whether a project's last transfer ended in a critical error (zp_Project).
+/// </summary>
+public class ProjectCheckLastTransferCriticalLocal : IProjectCheckLastTransferCriticalLocal
+{
+    #region Fields
+
+    private readonly IDataAccessor _dataAccessor;
+
+    #endregion
+
+    #region Constructors
+
+    public ProjectCheckLastTransferCriticalLocal(IDataAccessor dataAccessor)
+    {
+        _dataAccessor = dataAccessor;
+    }
+
+    #endregion
+
+    #region Interface methods
+
+    public LastTransferCriticalModel LastTransferCriticalData(string projectUserToken) =>
+        ProjectFileIndex.Query(_dataAccessor, "SELECT LastTransferCritical, LastErrorStatus FROM zp_Project WHERE ProjectUserToken = $token",
+                ("$token", projectUserToken))
+            .Select(row => new LastTransferCriticalModel { IsCritical = Convert.ToInt64(row[0]) != 0, ErrorStatus = (string)row[1] })
+            .FirstOrDefault() ?? new LastTransferCriticalModel();
+
+    #endregion
+}

@@ -1,0 +1,141 @@
+using System.Data;
+using System.Globalization;
+using LorraLix.DataAccess;
+using LorraLix.Models;
+using PelmerexLink.Helper;
+using PelmerexLink.Models;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The change detection shared by the transfer engine and the local project services: compares a
+/// project folder with its file index (zp_FileIndex: size and modified date) and gives the new,
+/// modified and deleted files. Unity projects leave out the top-level folders that
+/// Exclude_Unity.txt names (one a line). Relative paths use '/'.
+/// </summary>
+public class ProjectFileIndex
+{
+    #region Fields
+
+    private readonly IDataAccessor _dataAccessor;
+    private readonly string _excludeFilePath;
+
+    #endregion
+
+    #region Constructors
+
+    public ProjectFileIndex(IDataAccessor dataAccessor, string resourcesFolderPath)
+    {
+        _dataAccessor = dataAccessor;
+        _excludeFilePath = Path.Combine(resourcesFolderPath, "Exclude_Unity.txt");
+    }
+
+    #endregion
+
+    #region Methods
+
+    /// <summary>
+    /// The index for the settings' resources folder (Documents/Pelmerex/Resources when unset).
+    /// </summary>
+    public static ProjectFileIndex For(IDataAccessor dataAccessor, Settings settings) =>
+        new(dataAccessor, settings.ResourcesFolderPath != string.Empty ? settings.ResourcesFolderPath
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Pelmerex", "Resources"));
+
+    /// <summary>
+    /// The stored projects, or the one with the token given.
+    /// </summary>
+    public List<ProjectModel> GetProjects(string? projectUserToken = null)
+    {
+        var rows = Query(_dataAccessor, "SELECT ProjectUserToken, ProjectToken, DisplayName, ProjectFolder, ProjectType, " +
+            "UploadAmount, DownloadAmount, DownloadItemToken FROM zp_Project WHERE $token IS NULL OR ProjectUserToken = $token",
+            ("$token", projectUserToken));
+        return rows.Select(row => new ProjectModel
+        {
+            ProjectUserToken = (string)row["ProjectUserToken"],
+            ProjectToken = (string)row["ProjectToken"],
+            DisplayName = (string)row["DisplayName"],
+            ProjectFolder = (string)row["ProjectFolder"],
+            ProjectType = (ProjectTypes)Convert.ToInt32(row["ProjectType"]),
+            UploadAmount = Convert.ToInt64(row["UploadAmount"]),
+            DownloadAmount = Convert.ToInt64(row["DownloadAmount"]),
+            DownloadItemToken = (string)row["DownloadItemToken"]
+        }).ToList();
+    }
+
+    /// <summary>
+    /// The files that differ from the index: New and Modified with their size and modified date,
+    /// Deleted with the indexed ones. An empty list when the folder is missing.
+    /// </summary>
+    public List<ProjectTransferItemModel> GetUploadItems(ProjectModel project)
+    {
+        var index = Query(_dataAccessor, "SELECT RelativePath, Size, ModifiedDate FROM zp_FileIndex WHERE ProjectUserToken = $token",
+                ("$token", project.ProjectUserToken))
+            .ToDictionary(row => (string)row["RelativePath"], row => (Size: Convert.ToInt64(row["Size"]), Modified: (string)row["ModifiedDate"]));
+        var items = new List<ProjectTransferItemModel>();
+        if (!Directory.Exists(project.ProjectFolder))
+        {
+            return items;
+        }
+
+        foreach (var file in EnumerateFiles(project))
+        {
+            var relativePath = Path.GetRelativePath(project.ProjectFolder, file.FullName).Replace('\\', '/');
+            var status = !index.Remove(relativePath, out var entry) ? "New"
+                : entry.Size != file.Length || entry.Modified != Stamp(file.LastWriteTimeUtc) ? "Modified" : null;
+            if (status != null)
+            {
+                items.Add(new ProjectTransferItemModel { RelativePath = relativePath, Status = status, Size = file.Length, ModifiedDate = file.LastWriteTimeUtc });
+            }
+        }
+
+        items.AddRange(index.Select(entry => new ProjectTransferItemModel
+        {
+            RelativePath = entry.Key,
+            Status = "Deleted",
+            Size = entry.Value.Size,
+            ModifiedDate = ParseStamp(entry.Value.Modified)
+        }));
+        return items;
+    }
+
+    /// <summary>
+    /// The bytes of the new and modified files.
+    /// </summary>
+    public long GetUploadSize(ProjectModel project) => GetUploadItems(project).Where(item => item.Status != "Deleted").Sum(item => item.Size);
+
+    /// <summary>
+    /// Records a file as it is now on disk.
+    /// </summary>
+    public static DataRequest IndexFile(string projectUserToken, string relativePath, FileInfo file) =>
+        Request("INSERT OR REPLACE INTO zp_FileIndex (ProjectUserToken, RelativePath, Size, ModifiedDate) VALUES ($token, $path, $size, $modified)",
+            ("$token", projectUserToken), ("$path", relativePath), ("$size", file.Length), ("$modified", Stamp(file.LastWriteTimeUtc)));
+
+    public static DataRequest UnindexFile(string projectUserToken, string relativePath) =>
+        Request("DELETE FROM zp_FileIndex WHERE ProjectUserToken = $token AND RelativePath = $path", ("$token", projectUserToken), ("$path", relativePath));
+
+    public static string Stamp(DateTime utc) => utc.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
+
+    public static DateTime ParseStamp(string stamp) =>
+        DateTime.TryParse(stamp, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date) ? date : DateTime.UtcNow;
+
+    public static DataRequest Request(string sql, params (string Key, object? Value)[] parameters) =>
+        new(sql, parameters.Select(parameter => new DataParameter { Key = parameter.Key, Value = parameter.Value }).ToList(), null);
+
+    public static List<DataRow> Query(IDataAccessor dataAccessor, string sql, params (string Key, object? Value)[] parameters) =>
+        dataAccessor.Retrieve(Request(sql, parameters), string.Empty)?.Tables[0].Rows.Cast<DataRow>().ToList() ?? [];
+
+    private IEnumerable<FileInfo> EnumerateFiles(ProjectModel project)
+    {
+        var root = new DirectoryInfo(project.ProjectFolder);
+        var excluded = project.ProjectType == ProjectTypes.UNITY && File.Exists(_excludeFilePath)
+            ? File.ReadAllLines(_excludeFilePath).Select(line => line.Trim()).Where(line => line != string.Empty).ToHashSet(StringComparer.OrdinalIgnoreCase)
+            : [];
+        var recurse = new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true };
+        return root.EnumerateFiles("*", new EnumerationOptions { IgnoreInaccessible = true })
+            .Concat(root.EnumerateDirectories("*", new EnumerationOptions { IgnoreInaccessible = true })
+                .Where(folder => !excluded.Contains(folder.Name))
+                .SelectMany(folder => folder.EnumerateFiles("*", recurse)));
+    }
+
+    #endregion
+}

@@ -1,0 +1,37 @@
+using LorraLix.Data;
+using LorraLix.DataAccess;
+
+namespace PelmerexLink.Projects;
+
+/// <summary>
+/// The bytes of a project's new and modified files compared with its file index.
+/// </summary>
+public class ProjectStorageChangeLocal : IProjectStorageChangeLocal
+{
+    #region Fields
+
+    private readonly IDataAccessor _dataAccessor;
+    private readonly ISettingsLoader _settingsLoader;
+
+    #endregion
+
+    #region Constructors
+
+    public ProjectStorageChangeLocal(IDataAccessor dataAccessor, ISettingsLoader settingsLoader)
+    {
+        _dataAccessor = dataAccessor;
+        _settingsLoader = settingsLoader;
+    }
+
+    #endregion
+
+    #region Interface methods
+
+    public long GetTotalSize(string projectUserToken)
+    {
+        var fileIndex = ProjectFileIndex.For(_dataAccessor, _settingsLoader.LoadSettings());
+        return fileIndex.GetProjects(projectUserToken).Sum(fileIndex.GetUploadSize);
+    }
+
+    #endregion
+}
