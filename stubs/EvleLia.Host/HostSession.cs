@@ -3,6 +3,7 @@
 // notifications, alerts) and turns typed commands into a user's clicks and typing. It renders
 // nothing; it prints what a user would see.
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Channels;
@@ -222,15 +223,15 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
             return;
         var shown = element switch
         {
-            Label label => label.FormattedText?.ToString() ?? label.Text,
-            Button button => button.Text,
+            Label label => label.FormattedText?.ToString() ?? label.Text ?? string.Empty,
+            Button button => button.Text ?? string.Empty,
             Entry { IsPassword: true } entry => new string('*', entry.Text?.Length ?? 0),
-            InputView input => input.Text,
+            InputView input => input.Text ?? string.Empty,
             ProgressBar bar => $"{bar.Progress:0.00}",
             _ => null
         };
-        if (!string.IsNullOrEmpty(shown) || (shown != null && !string.IsNullOrEmpty(element.StyleId)))
-            text.AppendLine($"{prefix}{element.GetType().Name} {element.StyleId}: {shown}{(element is VisualElement { IsEnabled: false } ? " (disabled)" : "")}");
+        if (shown != null && (shown.Length > 0 || !string.IsNullOrEmpty(element.StyleId)))
+            text.AppendLine($"{prefix}{element.GetType().Name}{(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId)}: {shown}{(element is VisualElement { IsEnabled: false } ? " (disabled)" : "")}");
         if (element is ItemsView list)
         {
             var rows = Rows(list).ToList();
@@ -297,7 +298,9 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
         var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? [];
         if (taps.Count == 0)
             throw new InvalidOperationException($"{element.StyleId} cannot be clicked");
-        taps.ForEach(tap => tap.SendTapped((View)element));
+        // Platform backends call the internal SendTapped on a tap; so does this one.
+        var sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        taps.ForEach(tap => sendTapped.Invoke(tap, [element, null]));
         return 0;
     }
 

@@ -12,4 +12,5 @@ while (!session.Ended.IsCompleted)
         break;
     await session.RunAsync(line);
 }
-return 0;
+// The app's own threads don't keep the host alive, as quitting ends an app's process.
+Environment.Exit(0);

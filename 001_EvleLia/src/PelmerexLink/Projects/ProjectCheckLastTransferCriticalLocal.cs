@@ -1,4 +1,5 @@
 using LorraLix.DataAccess;
+using PelmerexLink.Helper;
 using PelmerexLink.Models;
 
 namespace PelmerexLink.Projects;
@@ -26,9 +27,9 @@ public class ProjectCheckLastTransferCriticalLocal : IProjectCheckLastTransferCr
     #region Interface methods
 
     public LastTransferCriticalModel LastTransferCriticalData(string projectUserToken) =>
-        ProjectFileIndex.Query(_dataAccessor, "SELECT LastTransferCritical, LastErrorStatus FROM zp_Project WHERE ProjectUserToken = $token",
+        _dataAccessor.Rows("SELECT LastTransferCritical, LastErrorStatus FROM zp_Project WHERE ProjectUserToken = $token",
                 ("$token", projectUserToken))
-            .Select(row => new LastTransferCriticalModel { IsCritical = Convert.ToInt64(row[0]) != 0, ErrorStatus = (string)row[1] })
+            .Select(row => new LastTransferCriticalModel { IsCritical = row.Number("LastTransferCritical") != 0, ErrorStatus = row.Text("LastErrorStatus") })
             .FirstOrDefault() ?? new LastTransferCriticalModel();
 
     #endregion

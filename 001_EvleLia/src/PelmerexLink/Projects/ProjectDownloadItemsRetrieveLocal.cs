@@ -1,4 +1,5 @@
 using LorraLix.DataAccess;
+using PelmerexLink.Helper;
 using PelmerexLink.Models;
 
 namespace PelmerexLink.Projects;
@@ -26,15 +27,15 @@ public class ProjectDownloadItemsRetrieveLocal : IProjectDownloadItemsRetrieveLo
     #region Interface methods
 
     public Task<IEnumerable<ProjectTransferItemModel>> RetrieveAsync(ProjectModel project) => Task.FromResult(
-        ProjectFileIndex.Query(_dataAccessor, "SELECT ItemType, RelativePath, Status, Size, ModifiedDate FROM zp_DownloadItem " +
+        _dataAccessor.Rows("SELECT ItemType, RelativePath, Status, Size, ModifiedDate FROM zp_DownloadItem " +
                 "WHERE ProjectUserToken = $token ORDER BY RelativePath", ("$token", project.ProjectUserToken))
             .Select(row => new ProjectTransferItemModel
             {
-                ItemType = (string)row["ItemType"],
-                RelativePath = (string)row["RelativePath"],
-                Status = (string)row["Status"],
-                Size = Convert.ToInt64(row["Size"]),
-                ModifiedDate = ProjectFileIndex.ParseStamp((string)row["ModifiedDate"])
+                ItemType = row.Text("ItemType"),
+                RelativePath = row.Text("RelativePath"),
+                Status = row.Text("Status"),
+                Size = row.Number("Size"),
+                ModifiedDate = ProjectFileIndex.ParseStamp(row.Text("ModifiedDate"))
             }));
 
     #endregion

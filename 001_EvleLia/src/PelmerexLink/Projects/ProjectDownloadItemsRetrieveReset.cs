@@ -1,4 +1,5 @@
 using LorraLix.DataAccess;
+using PelmerexLink.Helper;
 using PelmerexLink.Models;
 
 namespace PelmerexLink.Projects;
@@ -28,8 +29,8 @@ public class ProjectDownloadItemsRetrieveReset : IProjectDownloadItemsRetrieveRe
 
     public Task ResetTokenAsync(ProjectModel project) => Task.Run(() => _dataAccessor.Execute(
     [
-        ProjectFileIndex.Request("UPDATE zp_Project SET DownloadItemToken = '' WHERE ProjectUserToken = $token", ("$token", project.ProjectUserToken)),
-        ProjectFileIndex.Request("DELETE FROM zp_DownloadItem WHERE ProjectUserToken = $token", ("$token", project.ProjectUserToken))
+        LocalData.Request("UPDATE zp_Project SET DownloadItemToken = '' WHERE ProjectUserToken = $token", ("$token", project.ProjectUserToken)),
+        LocalData.Request("DELETE FROM zp_DownloadItem WHERE ProjectUserToken = $token", ("$token", project.ProjectUserToken))
     ], string.Empty));
 
     #endregion

@@ -24,10 +24,10 @@ public class ProjectFileIndex
 
     #region Constructors
 
-    public ProjectFileIndex(IDataAccessor dataAccessor, string resourcesFolderPath)
+    public ProjectFileIndex(IDataAccessor dataAccessor, Settings settings)
     {
         _dataAccessor = dataAccessor;
-        _excludeFilePath = Path.Combine(resourcesFolderPath, "Exclude_Unity.txt");
+        _excludeFilePath = Path.Combine(settings.ResourcesFolderPath, "Exclude_Unity.txt");
     }
 
     #endregion
@@ -35,32 +35,10 @@ public class ProjectFileIndex
     #region Methods
 
     /// <summary>
-    /// The index for the settings' resources folder (Documents/Pelmerex/Resources when unset).
+    /// The stored project with the token given, or null.
     /// </summary>
-    public static ProjectFileIndex For(IDataAccessor dataAccessor, Settings settings) =>
-        new(dataAccessor, settings.ResourcesFolderPath != string.Empty ? settings.ResourcesFolderPath
-            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Pelmerex", "Resources"));
-
-    /// <summary>
-    /// The stored projects, or the one with the token given.
-    /// </summary>
-    public List<ProjectModel> GetProjects(string? projectUserToken = null)
-    {
-        var rows = Query(_dataAccessor, "SELECT ProjectUserToken, ProjectToken, DisplayName, ProjectFolder, ProjectType, " +
-            "UploadAmount, DownloadAmount, DownloadItemToken FROM zp_Project WHERE $token IS NULL OR ProjectUserToken = $token",
-            ("$token", projectUserToken));
-        return rows.Select(row => new ProjectModel
-        {
-            ProjectUserToken = (string)row["ProjectUserToken"],
-            ProjectToken = (string)row["ProjectToken"],
-            DisplayName = (string)row["DisplayName"],
-            ProjectFolder = (string)row["ProjectFolder"],
-            ProjectType = (ProjectTypes)Convert.ToInt32(row["ProjectType"]),
-            UploadAmount = Convert.ToInt64(row["UploadAmount"]),
-            DownloadAmount = Convert.ToInt64(row["DownloadAmount"]),
-            DownloadItemToken = (string)row["DownloadItemToken"]
-        }).ToList();
-    }
+    public ProjectModel? GetProject(string projectUserToken) =>
+        new ProjectListRetrieveLocal(_dataAccessor).GetProjects().FirstOrDefault(project => project.ProjectUserToken == projectUserToken);
 
     /// <summary>
     /// The files that differ from the index: New and Modified with their size and modified date,
@@ -68,9 +46,9 @@ public class ProjectFileIndex
     /// </summary>
     public List<ProjectTransferItemModel> GetUploadItems(ProjectModel project)
     {
-        var index = Query(_dataAccessor, "SELECT RelativePath, Size, ModifiedDate FROM zp_FileIndex WHERE ProjectUserToken = $token",
+        var index = _dataAccessor.Rows("SELECT RelativePath, Size, ModifiedDate FROM zp_FileIndex WHERE ProjectUserToken = $token",
                 ("$token", project.ProjectUserToken))
-            .ToDictionary(row => (string)row["RelativePath"], row => (Size: Convert.ToInt64(row["Size"]), Modified: (string)row["ModifiedDate"]));
+            .ToDictionary(row => row.Text("RelativePath"), row => (Size: row.Number("Size"), Modified: row.Text("ModifiedDate")));
         var items = new List<ProjectTransferItemModel>();
         if (!Directory.Exists(project.ProjectFolder))
         {
@@ -99,9 +77,11 @@ public class ProjectFileIndex
     }
 
     /// <summary>
-    /// The bytes of the new and modified files.
+    /// The bytes of the new and modified files; a deleted or empty file counts 1, as the server
+    /// counts download items, so that it still shows as a change to upload.
     /// </summary>
-    public long GetUploadSize(ProjectModel project) => GetUploadItems(project).Where(item => item.Status != "Deleted").Sum(item => item.Size);
+    public long GetUploadSize(ProjectModel project) =>
+        GetUploadItems(project).Sum(item => item.Status == "Deleted" ? 1 : Math.Max(item.Size, 1));
 
     /// <summary>
     /// Records a file as it is now on disk.
@@ -118,11 +98,16 @@ public class ProjectFileIndex
     public static DateTime ParseStamp(string stamp) =>
         DateTime.TryParse(stamp, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date) ? date : DateTime.UtcNow;
 
-    public static DataRequest Request(string sql, params (string Key, object? Value)[] parameters) =>
-        new(sql, parameters.Select(parameter => new DataParameter { Key = parameter.Key, Value = parameter.Value }).ToList(), null);
+    /// <summary>
+    /// A SQL request with $name parameters, for the engine's and work controller's own SQL.
+    /// </summary>
+    public static DataRequest Request(string sql, params (string Key, object? Value)[] parameters) => LocalData.Request(sql, parameters);
+
+    public static void Run(IDataAccessor dataAccessor, string sql, params (string Key, object? Value)[] parameters) =>
+        dataAccessor.Execute([LocalData.Request(sql, parameters)], string.Empty);
 
     public static List<DataRow> Query(IDataAccessor dataAccessor, string sql, params (string Key, object? Value)[] parameters) =>
-        dataAccessor.Retrieve(Request(sql, parameters), string.Empty)?.Tables[0].Rows.Cast<DataRow>().ToList() ?? [];
+        dataAccessor.Rows(sql, parameters).ToList();
 
     private IEnumerable<FileInfo> EnumerateFiles(ProjectModel project)
     {

@@ -29,8 +29,8 @@ public class ProjectStorageChangeLocal : IProjectStorageChangeLocal
 
     public long GetTotalSize(string projectUserToken)
     {
-        var fileIndex = ProjectFileIndex.For(_dataAccessor, _settingsLoader.LoadSettings());
-        return fileIndex.GetProjects(projectUserToken).Sum(fileIndex.GetUploadSize);
+        var fileIndex = new ProjectFileIndex(_dataAccessor, _settingsLoader.LoadSettings());
+        return fileIndex.GetProject(projectUserToken) is { } project ? fileIndex.GetUploadSize(project) : 0;
     }
 
     #endregion

@@ -31,8 +31,8 @@ public class ProjectUploadItemsRetrieve : IProjectUploadItemsRetrieve
 
     public Task<IEnumerable<ProjectTransferItemModel>> RetrieveAsync(ProjectModel project) => Task.Run(() =>
     {
-        var fileIndex = ProjectFileIndex.For(_dataAccessor, _settingsLoader.LoadSettings());
-        var stored = fileIndex.GetProjects(project.ProjectUserToken).FirstOrDefault() ?? project;
+        var fileIndex = new ProjectFileIndex(_dataAccessor, _settingsLoader.LoadSettings());
+        var stored = fileIndex.GetProject(project.ProjectUserToken) ?? project;
         return (IEnumerable<ProjectTransferItemModel>)fileIndex.GetUploadItems(stored).OrderBy(item => item.RelativePath).ToList();
     });
 

@@ -1,6 +1,5 @@
 using LorraLix.DataAccess;
 using PelmerexLink.Helper;
-using PelmerexLink.Projects;
 
 namespace PelmerexLink.Transfers;
 
@@ -27,7 +26,7 @@ public class ScheduleTransferLocal : IScheduleTransferLocal
     #region Interface methods
 
     public Task CreateAsync(string projectUserToken, TransferTypes transferType, long bytes, string emailMessage, bool firstShare) =>
-        Task.Run(() => _dataAccessor.Execute([ProjectFileIndex.Request(
+        Task.Run(() => _dataAccessor.Execute([LocalData.Request(
             "INSERT INTO zp_ScheduledTransfer (ProjectUserToken, TransferType, Bytes, EmailMessage, FirstShare) VALUES ($token, $type, $bytes, $message, $first)",
             ("$token", projectUserToken), ("$type", (int)transferType), ("$bytes", bytes), ("$message", emailMessage ?? string.Empty), ("$first", firstShare ? 1 : 0))], string.Empty));
 

@@ -1,7 +1,6 @@
 using LorraLix.DataAccess;
 using PelmerexLink.Helper;
 using PelmerexLink.Models;
-using PelmerexLink.Projects;
 
 namespace PelmerexLink.Transfers;
 
@@ -30,16 +29,16 @@ public class TransferStatusLocal : ITransferStatusLocal
     #region Interface methods
 
     public TransferStatusModel GetStatus() =>
-        ProjectFileIndex.Query(_dataAccessor, "SELECT * FROM zp_TransferStatus WHERE ProjectUserToken <> ''")
-            .Select(row => new TransferStatusModel((string)row["ProjectUserToken"], (string)row["ProjectName"],
-                (TransferTypes)Convert.ToInt32(row["SyncType"]), Convert.ToInt64(row["TransferSize"]),
-                Convert.ToInt64(row["MainMax"]), Convert.ToInt64(row["MainCurrent"]), (string)row["MainDescription"],
-                Convert.ToInt64(row["TaskMax"]), Convert.ToInt64(row["TaskCurrent"]), (string)row["TaskDescription"],
-                Convert.ToInt64(row["IsCriticalError"]) != 0))
+        _dataAccessor.Rows("SELECT * FROM zp_TransferStatus WHERE ProjectUserToken <> ''")
+            .Select(row => new TransferStatusModel(row.Text("ProjectUserToken"), row.Text("ProjectName"),
+                (TransferTypes)(int)row.Number("SyncType"), row.Number("TransferSize"),
+                row.Number("MainMax"), row.Number("MainCurrent"), row.Text("MainDescription"),
+                row.Number("TaskMax"), row.Number("TaskCurrent"), row.Text("TaskDescription"),
+                row.Number("IsCriticalError") != 0))
             .FirstOrDefault() ?? new TransferStatusModel(string.Empty, string.Empty, TransferTypes.Upload, 0, 0, 0, string.Empty, 0, 0, string.Empty, false);
 
     public string GetErrorStatus() =>
-        ProjectFileIndex.Query(_dataAccessor, "SELECT ErrorStatus FROM zp_TransferStatus").Select(row => (string)row[0]).FirstOrDefault() ?? string.Empty;
+        _dataAccessor.Rows("SELECT ErrorStatus FROM zp_TransferStatus").Select(row => row.Text("ErrorStatus")).FirstOrDefault() ?? string.Empty;
 
     #endregion
 }

@@ -1,0 +1,96 @@
+// Stand-in for the Pelmerex status web service (accounts, billing, projects, files, updates) that
+// the desktop client calls under STATUSENDPOINT minus "PelmerexStatus/PelmerexStatus.asmx". The
+// HTTP contract is in /tmp/team/api.md. Nothing here is the real service.
+using System.Text;
+
+namespace PelmerexServer;
+
+/// <summary>
+/// Starts the server stand-in. Settings (command line --name value, or appsettings):
+/// urls, Accounts (seed file), DataFolder (file contents), LatestVersionToken.
+/// </summary>
+public static class Program
+{
+    #region Methods
+
+    public static void Main(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = null);
+        var config = builder.Configuration;
+        var state = new ServerState(
+            config["Accounts"] ?? Path.Combine(AppContext.BaseDirectory, "accounts.json"),
+            config["DataFolder"] ?? Path.Combine(Path.GetTempPath(), "PelmerexServer", Guid.NewGuid().ToString("N")),
+            config["LatestVersionToken"] ?? "E517ABE6-51E2-4E63-ACE1-65DCBAA59024");
+        var app = builder.Build();
+
+        // Refused calls answer 400 {"error": code}; an out-of-date client is refused on every
+        // api call except the update check.
+        app.Use(async (context, next) =>
+        {
+            try
+            {
+                var path = context.Request.Path.Value ?? string.Empty;
+                if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && !path.Equals("/api/update", StringComparison.OrdinalIgnoreCase)
+                    && !string.Equals(context.Request.Headers["VersionToken"], state.LatestVersionToken, StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new ApiException("OUTOFDATE");
+                }
+
+                await next(context);
+            }
+            catch (ApiException ex)
+            {
+                context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                await context.Response.WriteAsJsonAsync(new { error = ex.Message });
+            }
+        });
+
+        app.MapGet("/api/update", () => new { latestVersionToken = state.LatestVersionToken });
+        app.MapGet("/Pelmerex Updates/{token}/Mac/Pelmerex.pkg", (string token) => token.Equals(state.LatestVersionToken, StringComparison.OrdinalIgnoreCase)
+            ? Results.Bytes(Encoding.UTF8.GetBytes($"Pelmerex installer stand-in for version {token}\n"), "application/octet-stream", "Pelmerex.pkg")
+            : Results.NotFound());
+
+        app.MapPost("/api/login", (LoginRequest request, HttpContext context) => state.Login(request, Who(context)));
+        app.MapPost("/api/logout", (HttpContext context) => state.Logout(Who(context)));
+        app.MapGet("/api/user", (HttpContext context) => state.GetUser(Who(context)));
+        app.MapPost("/api/sso", (HttpContext context) => state.Sso(Who(context)));
+
+        app.MapPost("/api/projects", (RegisterRequest request, HttpContext context) => state.Register(request, Who(context)));
+        app.MapPost("/api/projects/attach", (AttachRequest request, HttpContext context) => state.Attach(request, Who(context)));
+        app.MapPost("/api/storage", (StorageRequest request, HttpContext context) => state.Storage(request, Who(context)));
+        app.MapGet("/api/links/{put}/users", (string put, HttpContext context) => state.Users(put, Who(context)));
+        app.MapPut("/api/links/{put}/users", (string put, UsersRequest request, HttpContext context) => state.UpdateUsers(put, request, Who(context)));
+        app.MapDelete("/api/links/{put}", (string put, HttpContext context) => state.Remove(put, Who(context)));
+
+        app.MapPost("/api/links/{put}/validate", (string put, ValidateRequest request, HttpContext context) => state.Validate(put, request, Who(context)));
+        app.MapPut("/api/links/{put}/file", async (string put, string path, DateTime modified, HttpContext context) =>
+        {
+            using var content = new MemoryStream();
+            await context.Request.Body.CopyToAsync(content);
+            return state.Upload(put, path, modified, content.ToArray(), Who(context));
+        });
+        app.MapGet("/api/links/{put}/file", (string put, string path, HttpContext context) =>
+        {
+            var (content, modified) = state.Download(put, path, Who(context));
+            context.Response.Headers["Modified"] = modified.ToString("o");
+            return Results.Bytes(content, "application/octet-stream");
+        });
+        app.MapPost("/api/links/{put}/deleted", (string put, PathsRequest request, HttpContext context) => state.Delete(put, request, Who(context)));
+        app.MapGet("/api/links/{put}/downloads", (string put, string? token, HttpContext context) => state.Downloads(put, token, Who(context)));
+        app.MapPost("/api/links/{put}/downloads/done", (string put, ItemTokensRequest request, HttpContext context) => state.DownloadsDone(put, request, Who(context)));
+        app.MapPost("/api/links/{put}/activity", (string put, ActivityRequest request, HttpContext context) => state.AddActivity(put, request, Who(context)));
+        app.MapGet("/api/links/{put}/activity", (string put, HttpContext context) => state.Activity(put, Who(context)));
+        app.MapGet("/api/realtime", (HttpContext context) => state.Realtime(Who(context)));
+
+        // Test only: the billing stand-in answers unpaid until a test sets the subscription.
+        app.MapPost("/test/subscription", (SubscriptionRequest request) => state.SetSubscription(request));
+
+        app.Run();
+    }
+
+    private static Caller Who(HttpContext context) => new(context.Request.Headers["DeviceToken"].ToString(),
+        context.Request.Headers["DeviceName"].ToString(), context.Request.Headers["LoginToken"].ToString());
+
+    #endregion
+}
