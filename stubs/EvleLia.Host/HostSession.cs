@@ -185,6 +185,8 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
     /// </summary>
     public void End()
     {
+        // The window closes: its page is unloaded, as on a platform, so the page stops its work.
+        typeof(VisualElement).GetMethod("SendUnloaded", BindingFlags.NonPublic | BindingFlags.Instance, System.Type.EmptyTypes)!.Invoke(ShownPage, null);
         Write("QUIT");
         _ended.TrySetResult();
     }
@@ -267,10 +269,10 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
     /// </summary>
     View Row(VisualElement list, int n) => list switch
     {
-        ItemsView items => Rows(items).ElementAt(n),
-        Layout layout when BindableLayout.GetItemsSource(layout) != null => (View)layout.Children[n],
+        ItemsView items => Rows(items).ElementAtOrDefault(n),
+        Layout layout when BindableLayout.GetItemsSource(layout) != null => layout.Children.ElementAtOrDefault(n) as View,
         _ => throw new InvalidOperationException($"{list.StyleId} is not a list")
-    };
+    } ?? throw new InvalidOperationException($"{list.StyleId} has no row {n}");
 
     IEnumerable<View> Rows(ItemsView list) => (list.ItemsSource?.Cast<object>() ?? []).Select(item => _rows.GetValue(item, _ =>
     {

@@ -13,7 +13,12 @@ public static class Program
 {
     #region Methods
 
-    public static void Main(string[] args)
+    public static void Main(string[] args) => Create(args).Run();
+
+    /// <summary>
+    /// Builds the server stand-in without starting it (tests start it on a free port).
+    /// </summary>
+    public static WebApplication Create(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
         builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = null);
@@ -22,6 +27,7 @@ public static class Program
             config["Accounts"] ?? Path.Combine(AppContext.BaseDirectory, "accounts.json"),
             config["DataFolder"] ?? Path.Combine(Path.GetTempPath(), "PelmerexServer", Guid.NewGuid().ToString("N")),
             config["LatestVersionToken"] ?? "E517ABE6-51E2-4E63-ACE1-65DCBAA59024");
+        builder.Services.AddSingleton(state);
         var app = builder.Build();
 
         // Refused calls answer 400 {"error": code}; an out-of-date client is refused on every
@@ -86,7 +92,7 @@ public static class Program
         // Test only: the billing stand-in answers unpaid until a test sets the subscription.
         app.MapPost("/test/subscription", (SubscriptionRequest request) => state.SetSubscription(request));
 
-        app.Run();
+        return app;
     }
 
     private static Caller Who(HttpContext context) => new(context.Request.Headers["DeviceToken"].ToString(),

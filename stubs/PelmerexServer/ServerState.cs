@@ -11,6 +11,15 @@ namespace PelmerexServer;
 /// </summary>
 public class ServerState
 {
+    #region Properties
+
+    /// <summary>
+    /// Where the server prints (its console; invites stand in for e-mail).
+    /// </summary>
+    public TextWriter Log { get; set; } = Console.Out;
+
+    #endregion
+
     #region Fields
 
     private const StringComparison IgnoreCase = StringComparison.OrdinalIgnoreCase;
@@ -36,7 +45,7 @@ public class ServerState
         DataFolder = dataFolder;
         LatestVersionToken = latestVersionToken;
         Directory.CreateDirectory(dataFolder);
-        Console.WriteLine($"Pelmerex server stand-in: {_accounts.Count} accounts, data folder {dataFolder}, latest version {latestVersionToken}");
+        Log.WriteLine($"Pelmerex server stand-in: {_accounts.Count} accounts, data folder {dataFolder}, latest version {latestVersionToken}");
     }
 
     #endregion
@@ -79,7 +88,7 @@ public class ServerState
     {
         var account = Find(request.Email) ?? throw new ApiException("INVALID");
         _subscriptions[account.Account] = request.Active;
-        Console.WriteLine($"SUBSCRIPTION {account.Account} {(request.Active ? "Active" : "Inactive")}");
+        Log.WriteLine($"SUBSCRIPTION {account.Account} {(request.Active ? "Active" : "Inactive")}");
         return new { };
     });
 
@@ -411,7 +420,7 @@ public class ServerState
             {
                 member = new Member { Project = project, Email = Find(user.Email)?.Email ?? user.Email!.Trim(), ShareType = user.ShareType, AccessToken = Guid.NewGuid().ToString() };
                 project.Members.Add(member);
-                Console.WriteLine($"INVITE {member.Email} pelmerex://fullregistration?accesstoken={member.AccessToken}");
+                Log.WriteLine($"INVITE {member.Email} pelmerex://fullregistration?accesstoken={member.AccessToken}");
             }
             else if (member.ShareType != user.ShareType)
             {
