@@ -233,7 +233,7 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
             _ => null
         };
         if (shown != null && (shown.Length > 0 || !string.IsNullOrEmpty(element.StyleId)))
-            text.AppendLine($"{prefix}{element.GetType().Name}{(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId)}: {shown}{(element is VisualElement { IsEnabled: false } ? " (disabled)" : "")}");
+            text.AppendLine($"{prefix}{element.GetType().Name}{(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId)}: {shown}{(element is VisualElement { IsEnabled: false } ? " (disabled)" : "")}{(element is EvleLia.Controls.ZPRadioButton { Checked: true } ? " (checked)" : "")}");
         if (element is ItemsView list)
         {
             var rows = Rows(list).ToList();

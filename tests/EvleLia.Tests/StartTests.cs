@@ -3,6 +3,8 @@ namespace EvleLia.Tests;
 [Collection(AppCollection.Name)]
 public class StartTests
 {
+    const string Old = "0A0A0A0A-0000-0000-0000-000000000000";
+
     [Fact]
     public async Task FreshStartShowsLicenceAndAcceptingOpensMainPage()
     {
@@ -15,5 +17,62 @@ public class StartTests
         Assert.Contains("PAGE MainPage", output);
         Assert.Contains("Guest User", output);
         Assert.NotEqual(string.Empty, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'EULA'"));
+
+        // The acceptance is kept: a restart goes straight to the main page.
+        await app.DisposeAsync();
+        await using var again = await AppSession.StartAsync(server, app.Home);
+        Assert.Contains("PAGE MainPage", await again.RunAsync("show"));
+    }
+
+    [Fact]
+    public async Task DecliningLicenceQuits()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server, acceptLicence: false);
+
+        Assert.Contains("QUIT", await app.RunAsync("click DeclineButton"));
+        await app.Host.Ended.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(string.Empty, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'EULA'"));
+    }
+
+    [Fact]
+    public async Task OlderVersionTokenOpensUpdatePageWhichStoresVersionAndGoesOn()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server, null, false, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"));
+
+        // The licence is not accepted yet: the update page goes on to it.
+        Assert.Contains("PAGE EULAPage", await app.WaitForAsync("PAGE EULAPage"));
+        Assert.Equal(AppSession.VersionToken, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
+        Assert.Equal("1.0.0", app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
+        await app.DisposeAsync();
+
+        // Accepted: on to the main page.
+        await using var again = await AppSession.StartAsync(server, app.Home, true, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"), ("EULA", "accepted"));
+        await again.WaitForAsync("PAGE MainPage");
+        Assert.Equal(AppSession.VersionToken, again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
+        Assert.Equal("1.0.0", again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
+    }
+
+    [Fact]
+    public async Task StartOpensFixedWindowAndKeepsDeviceToken()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+
+        var window = Microsoft.Maui.Controls.Application.Current!.Windows[0];
+        Assert.Equal([1333d, 978d, 1333d, 978d, 1333d, 978d],
+            [window.Width, window.Height, window.MinimumWidth, window.MinimumHeight, window.MaximumWidth, window.MaximumHeight]);
+
+        var token = (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'")!;
+        Assert.True(Guid.TryParse(token, out _), token);
+        var about = await app.RunAsync("click Menu_About", "show");
+        Assert.Contains($"Label About_DeviceID: {token}\n", about);
+        Assert.Contains($"Label About_Version: 1.0.0 ({AppSession.VersionToken})\n", about);
+        await app.DisposeAsync();
+
+        await using var again = await AppSession.StartAsync(server, app.Home);
+        Assert.Equal(token, again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'"));
+        Assert.Equal(1L, again.Scalar("SELECT COUNT(*) FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'"));
     }
 }

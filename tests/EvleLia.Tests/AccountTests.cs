@@ -1,0 +1,112 @@
+using System.Text.RegularExpressions;
+using LorraLix.Data;
+using Microsoft.Extensions.DependencyInjection;
+using PelmerexLink.Authentication;
+using PelmerexLink.Models;
+using PelmerexLink.User;
+
+namespace EvleLia.Tests;
+
+[Collection(AppCollection.Name)]
+public class AccountTests
+{
+    /// <summary>
+    /// Runs the commands, then shows until text appears; gives all that was printed.
+    /// </summary>
+    internal static async Task<string> UntilAsync(AppSession app, string text, params string[] commands)
+    {
+        var output = await app.RunAsync(commands);
+        return output.Contains(text) ? output : output + await app.WaitForAsync(text);
+    }
+
+    internal static Task<string> LogInAsync(AppSession app, string email, string password, string until = "Button LogInOut: Log Out") =>
+        UntilAsync(app, until, $"type Login_Email {email}", $"type Login_Password {password}", "click LoginButton");
+
+    static string Setting(AppSession app, string name) => (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = $n", ("$n", name))!;
+
+    [Fact]
+    public async Task LogInThroughPanelIsKeptAcrossRestartAndLogOutEndsIt()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+
+        var output = await UntilAsync(app, "incorrect", "click LogInOut", "click LoginButton",
+            "type Login_Email owner@example.com", "type Login_Password wrong", "click LoginButton");
+        Assert.Contains("ALERT Log In: Please enter your e-mail address and password. [OK]", output);
+        Assert.Contains("ALERT Log In: The e-mail address or password is incorrect. [OK]", output);
+        Assert.Null(app.Scalar("SELECT Email FROM zp_User"));
+
+        output = await UntilAsync(app, "Log Out", "type Login_Password owner-pass", "click LoginButton", "show");
+        Assert.Contains("Label AccountHolder: Olivia Owner\nButton LogInOut: Log Out\n", output);
+        Assert.Equal("owner@example.com", app.Scalar("SELECT Email FROM zp_User"));
+        await app.DisposeAsync();
+
+        await using var again = await AppSession.StartAsync(server, app.Home);
+        Assert.Contains("Label AccountHolder: Olivia Owner\nButton LogInOut: Log Out\n", await again.RunAsync("show"));
+        Assert.Contains("ALERT Log Out: Do you want to log out? [Yes/No]", await UntilAsync(again, "ALERT Log Out", "click LogInOut"));
+        Assert.Contains("Olivia Owner", await again.RunAsync("answer no", "show"));
+        await UntilAsync(again, "ALERT Log Out", "click LogInOut");
+        Assert.Contains("Label AccountHolder: Guest User\nButton LogInOut: Log In\n", await UntilAsync(again, "Guest User", "answer yes"));
+        Assert.Equal(0L, again.Scalar("SELECT COUNT(*) FROM zp_User"));
+    }
+
+    [Fact]
+    public async Task ShareMenuAsksGuestToLogInAndUnsubscribedOwnerToSubscribeUntilRealtimeSubscription()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+
+        var output = await app.RunAsync("click Menu_About", "click Menu_ShareProject", "show");
+        Assert.Contains("Button LoginButton: Log In", output);
+
+        // A member without a subscription is told to ask the owner; only the owner gets the button.
+        output = await LogInAsync(app, "member1@example.com", "member1-pass", "Please ask the owner");
+        Assert.DoesNotContain("SubscriptionButton", output);
+        await UntilAsync(app, "ALERT Log Out", "click LogInOut");
+        await UntilAsync(app, "Guest User", "answer yes");
+
+        output = await LogInAsync(app, "owner@example.com", "owner-pass", "Button SubscriptionButton: Subscribe");
+        Assert.DoesNotContain("BrowseButton", output);
+        var url = Regex.Match(await UntilAsync(app, "OPEN URL", "click SubscriptionButton"), @"OPEN URL (\S+)").Groups[1].Value;
+        Assert.Matches($"^https://{Regex.Escape(Setting(app, "WEBSITEACCOUNTURL"))}/appsso\\?commandtoken=[0-9a-f-]{{36}}" +
+            $"&logintoken={app.Scalar("SELECT LoginToken FROM zp_User")}&devicetoken={Setting(app, "DEVICETOKEN")}$", url);
+
+        // The subscription starts on the account site; the running app hears of it by realtime data.
+        await server.SetSubscriptionAsync("owner@example.com", true);
+        for (var end = DateTime.UtcNow.AddSeconds(20); !output.Contains("BrowseButton") && DateTime.UtcNow < end; await Task.Delay(500))
+            output = await app.RunAsync("click Menu_About", "click Menu_ShareProject", "show");
+        Assert.Contains("Button BrowseButton: Browse", output);
+        Assert.DoesNotContain("SubscriptionButton", output);
+    }
+
+    [Fact]
+    public async Task AccountSiteTokenOnlyForValidLogin()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+        var services = app.Host.Services;
+        var auto = services.GetRequiredService<IAuthenticateAutoLogin>();
+        var settings = services.GetRequiredService<ISettingsLoader>().LoadSettings();
+        UserModel User() => services.GetRequiredService<IRetrieveUser>().RetrieveUserData();
+
+        Assert.Equal("LOGINFAIL", await auto.AuthenticateAsync(User(), "mybilling", settings));
+        await LogInAsync(app, "owner@example.com", "owner-pass");
+        var user = User();
+        Assert.True(Guid.TryParse(await auto.AuthenticateAsync(user, "mybilling", settings), out _));
+
+        // A login token the server does not know gets no account-site token.
+        app.Execute("UPDATE zp_User SET LoginToken = $t", ("$t", Guid.NewGuid().ToString()));
+        Assert.Equal("LOGINFAIL", await auto.AuthenticateAsync(user, "mybilling", settings));
+    }
+
+    [Fact]
+    public async Task AboutOpensWebsiteAndSaysUpToDate()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+
+        var output = await UntilAsync(app, "ALERT Check for Updates", "click Menu_About", "click PelmerexWebsite", "click CheckForUpdatesButton");
+        Assert.Contains($"OPEN URL https://{Setting(app, "WEBSITEURL")}/\n", output);
+        Assert.Contains("ALERT Check for Updates: Pelmerex is up to date. [OK]", output);
+    }
+}

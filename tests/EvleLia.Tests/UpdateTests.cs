@@ -1,0 +1,80 @@
+using LorraLix.Data;
+using LorraLix.Exceptions;
+using Microsoft.Extensions.DependencyInjection;
+using PelmerexLink.Product;
+using PelmerexLink.User;
+using static EvleLia.Tests.AccountTests;
+
+namespace EvleLia.Tests;
+
+[Collection(AppCollection.Name)]
+public class UpdateTests
+{
+    const string Newer = "11111111-2222-3333-4444-555555555555";
+    const string StartPrompt = "ALERT Check for Updates: A new version of Pelmerex is available. Do you want to update now? [Yes/No]";
+
+    [Fact]
+    public async Task UpdateCheckComparesLatestTokenAndOutOfDateAnswerIsRaised()
+    {
+        await using var server = await TestServer.StartAsync();
+        await using var newer = await TestServer.StartAsync(Newer);
+        await using var app = await AppSession.StartAsync(server);
+        var checker = app.Host.Services.GetRequiredService<IUpdateChecker>();
+        var settings = app.Host.Services.GetRequiredService<ISettingsLoader>().LoadSettings();
+
+        Assert.False((await checker.CheckForUpdateAsync(settings)).UpdateRequired);
+
+        settings.StatusWebserviceConnection.EndPoint = newer.BaseAddress + "PelmerexStatus/PelmerexStatus.asmx";
+        var check = await checker.CheckForUpdateAsync(settings);
+        Assert.True(check.UpdateRequired);
+        Assert.Equal(Newer, check.TargetUpdateToken);
+        await Assert.ThrowsAsync<PelmerexOutOfDateException>(() =>
+            app.Host.Services.GetRequiredService<ILoginUser>().LogInAsync("owner@example.com", "owner-pass", settings));
+    }
+
+    [Fact]
+    public async Task UpdatePromptOnStartAndFromAboutCanBeDeclined()
+    {
+        var home = Directory.CreateTempSubdirectory("pelmerex-home").FullName;
+        var update = Path.Combine(home, "Documents", "Pelmerex", "PelmerexTemp", "Update");
+        Directory.CreateDirectory(update);
+        File.WriteAllText(Path.Combine(update, "Pelmerex.pkg"), "an earlier download");
+        await using var server = await TestServer.StartAsync(Newer);
+        await using var app = await AppSession.StartAsync(server, home);
+
+        await app.WaitForAsync(StartPrompt);
+        Assert.False(Directory.Exists(update));
+
+        var output = await app.RunAsync("answer no", "show");
+        Assert.Contains("Button Menu_About: About\n", output);
+        Assert.DoesNotContain("Preparing update", output);
+
+        Assert.Contains(StartPrompt, await UntilAsync(app, StartPrompt, "click Menu_About", "click CheckForUpdatesButton"));
+        output = await app.RunAsync("answer no", "show");
+        Assert.Contains("Button CheckForUpdatesButton: Check for Updates\n", output);
+        Assert.False(app.Host.Ended.IsCompleted);
+        Assert.False(Directory.Exists(update));
+    }
+
+    [Fact]
+    public async Task OutOfDateLoginDownloadsInstallerAndQuits()
+    {
+        await using var server = await TestServer.StartAsync(Newer);
+        await using var app = await AppSession.StartAsync(server);
+        await app.WaitForAsync(StartPrompt);
+        await app.RunAsync("answer no");
+
+        await LogInAsync(app, "owner@example.com", "owner-pass",
+            "ALERT Log In: This version of Pelmerex is out of date. Do you want to update now? [Yes/No]");
+        Assert.Null(app.Scalar("SELECT Email FROM zp_User"));
+        await app.RunAsync("answer yes");
+        await app.Host.Ended.WaitAsync(TimeSpan.FromSeconds(20));
+
+        using var client = new HttpClient();
+        var installer = await client.GetByteArrayAsync($"{server.BaseAddress}Pelmerex%20Updates/{Newer}/Mac/Pelmerex.pkg");
+        Assert.Equal(installer, File.ReadAllBytes(Path.Combine(app.Documents, "Pelmerex", "PelmerexTemp", "Update", "Pelmerex.pkg")));
+        var output = await app.RunAsync("show");
+        Assert.Contains("Preparing update…", output);
+        Assert.DoesNotContain("Menu_About", output);
+    }
+}
