@@ -88,7 +88,10 @@ public sealed class UiDispatcher : IDispatcher, IDispatcherProvider
     /// </summary>
     public async Task IdleAsync(int quietMs = 300)
     {
-        while (_busy || _queue.Count > 0 || Environment.TickCount64 - _lastWork < quietMs)
+        // An app that updates its screen without pause (as after a critical error) is taken as
+        // settled after a few seconds.
+        var giveUp = Environment.TickCount64 + 5000;
+        while ((_busy || _queue.Count > 0 || Environment.TickCount64 - _lastWork < quietMs) && Environment.TickCount64 < giveUp)
             await Task.Delay(25);
     }
 

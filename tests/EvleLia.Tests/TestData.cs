@@ -1,5 +1,4 @@
 using System.Reflection;
-using EvleLia.Controls;
 using EvleLia.Host;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,6 +25,9 @@ static class TestData
         return folder;
     }
 
+    /// <summary>
+    /// Writes a file of the folder, with its folders.
+    /// </summary>
     public static void Write(string folder, string path, string text)
     {
         var file = Path.Combine(folder, path);
@@ -73,8 +75,42 @@ static class TestData
     /// <summary>
     /// Backs a folder up as the logged-in owner and waits until its first upload is done.
     /// </summary>
-    public static async Task<string> BackUpAsync(this AppSession app, string folder) =>
-        await app.ShareAsync(folder, string.Empty) + await app.UntilAsync("NOTIFY Pelmerex:", "answer yes");
+    public static async Task BackUpAsync(this AppSession app, string folder)
+    {
+        await app.ShareAsync(folder, string.Empty);
+        await app.RunAsync("answer yes");
+        await app.TransferredAsync(folder);
+    }
+
+    /// <summary>
+    /// Waits until the engine has finished a transfer (SYNCUP or SYNCDOWN) of the project kept in
+    /// the folder, as its activity lists it; for steps that do not check the page's notices.
+    /// </summary>
+    public static async Task TransferredAsync(this AppSession app, string folder, string type = "SYNCUP")
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(30); (long)app.Scalar("SELECT COUNT(*) FROM zp_ProjectActivity JOIN zp_Project USING (ProjectUserToken) " +
+            "WHERE ProjectFolder = $folder AND TransferType = $type AND TransferStatus = 'COMPLETE'", ("$folder", folder), ("$type", type))! == 0; await Task.Delay(200))
+        {
+            if (DateTime.UtcNow > end)
+                throw new Xunit.Sdk.XunitException($"no {type} of {folder}");
+        }
+    }
+
+    /// <summary>
+    /// The owner, in a home of its own, shares Alpha (a.txt, sub/b.txt: 11 bytes) with member1
+    /// (1-way) and member2 (2-way), waits for the first upload and quits; gives the owner's home.
+    /// </summary>
+    public static async Task<string> ShareAlphaAsync(TestServer server)
+    {
+        await server.SetSubscriptionAsync("owner@example.com", true);
+        await using var owner = await AppSession.StartAsync(server);
+        await owner.LogInAsync("owner@example.com");
+        var folder = Folder("Alpha", ("a.txt", "hello"), ("sub/b.txt", "world!"));
+        await owner.ShareAsync(folder, "Files", ("member1@example.com", "OneWayBtn"), ("member2@example.com", "TwoWayBtn"));
+        await owner.RunAsync("answer yes");
+        await owner.TransferredAsync(folder);
+        return owner.Home;
+    }
 
     /// <summary>
     /// The project user token of the project kept in the folder.
@@ -82,6 +118,9 @@ static class TestData
     public static string Token(this AppSession app, string folder) =>
         (string)app.Scalar("SELECT ProjectUserToken FROM zp_Project WHERE ProjectFolder = $folder", ("$folder", folder))!;
 
+    /// <summary>
+    /// A service the app registers.
+    /// </summary>
     public static T Service<T>(this AppSession app) where T : notnull => app.Host.Services.GetRequiredService<T>();
 
     /// <summary>
@@ -89,19 +128,6 @@ static class TestData
     /// </summary>
     public static Task<T> UiAsync<T>(this AppSession app, Func<MainPage, T> read) =>
         UiDispatcher.Shared.InvokeAsync(() => read((MainPage)app.Host.ShownPage));
-
-    /// <summary>
-    /// Whether the page's element has the page's style named key.
-    /// </summary>
-    public static Task<bool> StyledAsync(this AppSession app, Func<MainPage, VisualElement?> element, string key) =>
-        app.UiAsync(page => element(page)?.Style == page.Resources[key]);
-
-    /// <summary>
-    /// The access buttons checked in a row of the share page's user list.
-    /// </summary>
-    public static Task<string> AccessAsync(this AppSession app, int row) => app.UiAsync(page =>
-        string.Join(",", new[] { "OneWayBtn", "TwoWayBtn", "BlockedBtn" }
-            .Where(name => ((ZPRadioButton)((Element)((Layout)page.FindByName("ShareUsersList")).Children[row]).FindByName(name)).Checked)));
 
     /// <summary>
     /// Keeps every text the label shows from now on.

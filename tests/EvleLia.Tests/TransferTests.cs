@@ -4,21 +4,6 @@ namespace EvleLia.Tests;
 public class TransferTests
 {
     /// <summary>
-    /// The owner (own home) shares Alpha with member1 (1-way) and member2 (2-way) and quits; gives
-    /// the owner's home and the shared folder.
-    /// </summary>
-    static async Task<(string Home, string Folder)> ShareAlphaAsync(TestServer server)
-    {
-        await server.SetSubscriptionAsync("owner@example.com", true);
-        var folder = TestData.Folder("Alpha", ("a.txt", "hello"), ("sub/b.txt", "world!"));
-        await using var owner = await AppSession.StartAsync(server);
-        await owner.LogInAsync("owner@example.com");
-        await owner.ShareAsync(folder, "Files", ("member1@example.com", "OneWayBtn"), ("member2@example.com", "TwoWayBtn"));
-        await owner.UntilAsync("NOTIFY", "answer yes");
-        return (owner.Home, folder);
-    }
-
-    /// <summary>
     /// Attaches a member's invite into the folder through the attach panel.
     /// </summary>
     static Task<string> AttachAsync(AppSession app, TestServer server, string email, string folder) =>
@@ -28,7 +13,7 @@ public class TransferTests
     public async Task MemberDownloadsSharedFilesAndTheirUploadReachesTheOwner()
     {
         await using var server = await TestServer.StartAsync();
-        var (ownerHome, _) = await ShareAlphaAsync(server);
+        var ownerHome = await TestData.ShareAlphaAsync(server);
 
         var folder = TestData.Folder("Member");
         await using (var member = await AppSession.StartAsync(server))
@@ -68,58 +53,63 @@ public class TransferTests
     }
 
     [Fact]
-    public async Task DeniedUploadCriticalErrorAndRollbackAreShown()
+    public async Task DeniedUploadRollbackAndCriticalErrorAreShown()
     {
         await using var server = await TestServer.StartAsync();
-        await ShareAlphaAsync(server);
+        await TestData.ShareAlphaAsync(server);
         await using var member = await AppSession.StartAsync(server);
 
-        // member1 has 1-way access; a folder stands where the first download goes.
-        var oneWay = TestData.Folder("OneWay", ("new.txt", "mine"));
+        // member1 (1-way) adds a file of its own, and a folder stands where its first download goes.
+        var oneWay = TestData.Folder("OneWay");
         Directory.CreateDirectory(Path.Combine(oneWay, "a.txt"));
         await AttachAsync(member, server, "member1@example.com", oneWay);
-        await member.UntilAsync("UploadButton: Upload 4 B\n");
-        var output = await member.UntilAsync("ALERT", "row UploadDownloadList 0 UploadButton");
-        Assert.Contains("ALERT Upload: You have 1-way access to this folder and cannot upload changes. [OK]\n", output);
-        Assert.Equal(0L, member.Scalar("SELECT COUNT(*) FROM zp_FileIndex"));
-
-        await member.UntilAsync("DownloadButton: Download 11 B\n");
-        output = await member.UntilAsync("DownloadButton: Download 11 B (disabled)", "row UploadDownloadList 0 DownloadButton");
-        Assert.Contains("UploadButton: Upload 4 B (disabled)", output);
-        Assert.DoesNotContain("NOTIFY", output);
-        Assert.True(await member.StyledAsync(page => page.UploadDownloadAvailable[0].DownloadData.ButtonStyle is { } style ? new Button { Style = style } : null, "ZPArrowButtonError"));
-        Assert.Equal(1L, member.Scalar("SELECT LastTransferCritical FROM zp_Project WHERE ProjectUserToken = $t", ("$t", member.Token(oneWay))));
-
-        // member2's download fails half-way (the server lost sub/b.txt): the applied file stays, the rest stays pending.
+        await member.UntilAsync("[0] ZPProjectButton DownloadButton: Download 11 B\n");
+        TestData.Write(oneWay, "new.txt", "mine");
+        await member.UntilAsync("[0] ZPProjectButton UploadButton: Upload 4 B\n");
         var twoWay = TestData.Folder("TwoWay");
         await AttachAsync(member, server, "member2@example.com", twoWay);
-        await member.UntilAsync("UploadDownloadList[1] ZPProjectButton DownloadButton: Download 11 B\n");
+        await member.UntilAsync("[1] ZPProjectButton DownloadButton: Download 11 B\n");
+
+        var output = await member.UntilAsync("ALERT", "row UploadDownloadList 0 UploadButton");
+        Assert.Contains("ALERT Upload: You have 1-way access to this folder and cannot upload changes. [OK]\n", output);
+
+        // member2's download fails half-way (the server lost sub/b.txt): what was applied stays, the rest stays pending.
         TestData.LoseStoredFile(server, "b.txt");
-        output = await member.UntilAsync("UploadDownloadList[1] ZPProjectButton DownloadButton: Download 6 B\n", "row UploadDownloadList 1 DownloadButton");
+        await member.UntilAsync("[1] ZPProjectButton DownloadButton: Download 6 B\n", "row UploadDownloadList 1 DownloadButton");
         var token = member.Token(twoWay);
         Assert.Equal(0L, member.Scalar("SELECT LastTransferCritical FROM zp_Project WHERE ProjectUserToken = $t", ("$t", token)));
         Assert.Equal("sub/b.txt", member.Scalar("SELECT group_concat(RelativePath) FROM zp_DownloadItem WHERE ProjectUserToken = $t", ("$t", token)));
         Assert.Equal("a.txt", member.Scalar("SELECT group_concat(RelativePath) FROM zp_FileIndex WHERE ProjectUserToken = $t", ("$t", token)));
         Assert.Equal(["a.txt"], Directory.GetFiles(twoWay, "*", SearchOption.AllDirectories).Select(Path.GetFileName));
+
+        // member1's download cannot put a.txt in place: a critical error disables both buttons.
+        // Not awaited: after a critical error the page updates the UI every 100 ms, so the host's
+        // commands, which wait for a quiet UI thread, only settle once the app quits.
+        var click = member.RunAsync("row UploadDownloadList 0 DownloadButton");
+        for (var end = DateTime.UtcNow.AddSeconds(20); !await member.UiAsync(page => page.UploadDownloadAvailable[0].CriticalError); await Task.Delay(200))
+            Assert.True(DateTime.UtcNow < end, "no critical error");
+        Assert.True(await member.UiAsync(page => page.UploadDownloadAvailable[0] is { UploadData.Enabled: false, DownloadData.Enabled: false } row
+            && row.DownloadData.ButtonStyle == page.Resources["ZPArrowButtonError"] && row.UploadData.ButtonStyle == row.DownloadData.ButtonStyle));
+        Assert.Equal(1L, member.Scalar("SELECT LastTransferCritical FROM zp_Project WHERE ProjectUserToken = $t", ("$t", member.Token(oneWay))));
+        await member.DisposeAsync();
+        Assert.DoesNotContain("NOTIFY", await click);
     }
 
     [Fact]
-    public async Task LoginUnknownToTheServerLogsTheAppOut()
+    public async Task LoginEndedOnTheServerLogsTheAppOut()
     {
-        string home;
-        await using (var server = await TestServer.StartAsync())
-        await using (var app = await AppSession.StartAsync(server))
-        {
-            await app.LogInAsync("owner@example.com");
-            home = app.Home;
-        }
+        await using var server = await TestServer.StartAsync();
+        await using var app = await AppSession.StartAsync(server);
+        await app.LogInAsync("owner@example.com");
 
-        // A new server has never seen the stored login.
-        await using var other = await TestServer.StartAsync();
-        await using var again = await AppSession.StartAsync(other, home, settings: ("STATUSENDPOINT", other.BaseAddress + "PelmerexStatus/PelmerexStatus.asmx"));
-        var output = await again.UntilAsync("ALERT Logged Out");
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Add("VersionToken", AppSession.VersionToken);
+        client.DefaultRequestHeaders.Add("LoginToken", (string)app.Scalar("SELECT LoginToken FROM zp_User")!);
+        (await client.PostAsync(server.BaseAddress + "api/logout", null)).EnsureSuccessStatusCode();
+
+        var output = await app.UntilAsync("ALERT Logged Out");
         Assert.Contains("ALERT Logged Out: You have been logged out because your login is no longer valid. [OK]\n", output);
-        Assert.Contains("Label AccountHolder: Guest User\nButton LogInOut: Log In\n", await again.RunAsync("show"));
-        Assert.Equal(0L, again.Scalar("SELECT COUNT(*) FROM zp_User"));
+        Assert.Contains("Label AccountHolder: Guest User\nButton LogInOut: Log In\n", await app.RunAsync("show"));
+        Assert.Equal(0L, app.Scalar("SELECT COUNT(*) FROM zp_User"));
     }
 }

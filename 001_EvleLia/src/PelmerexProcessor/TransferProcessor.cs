@@ -79,12 +79,14 @@ public class TransferProcessor
         }
 
         var token = (string)row["ProjectUserToken"];
+        RunningProjectUserToken = token;
         Run(_dataAccessor, "DELETE FROM zp_ScheduledTransfer WHERE TransferId = $id", ("$id", row["TransferId"]));
         if (_fileIndex.GetProject(token) is { } project)
         {
             await RunAsync(project, (TransferTypes)Convert.ToInt32(row["TransferType"]), Convert.ToInt64(row["Bytes"]), Convert.ToInt64(row["FirstShare"]) != 0);
         }
 
+        RunningProjectUserToken = null;
         return token;
     }
 

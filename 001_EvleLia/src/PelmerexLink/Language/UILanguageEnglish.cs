@@ -64,7 +64,7 @@ public class UILanguageEnglish : IUILanguage
         ["NoSubscription_Content_Owner"] = "A subscription is needed to share folders.",
         ["NoSubscription_Description_Owner"] = "Subscribe",
         ["ShareFolderExists_Label_Main"] = "This folder is already shared.",
-        ["ShareFolderFolderSpace_Label_Main"] = "The free space of this folder's drive could not be found.",
+        ["ShareFolderFolderSpace_Label_Main"] = "This folder cannot be used: a folder name in its path ends in a space, or the free space of its drive could not be found.",
         ["ShareFolderParent_Label_Main"] = "This folder holds a folder that is already shared.",
         ["ShareFolderRestricted_Label_Main"] = "This folder cannot be shared.",
         ["ShareFolderSub_Button_Subscribe"] = "Subscribe",
