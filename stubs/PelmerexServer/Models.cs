@@ -1,5 +1,5 @@
 // Stand-in for the Pelmerex status web service: the records it keeps in memory and the JSON it
-// reads and writes (see /tmp/team/api.md). Nothing here is the real service.
+// reads and writes. Nothing here is the real service.
 namespace PelmerexServer;
 
 #region Stored state
@@ -88,7 +88,7 @@ public record RegisterRequest(string? Folder, string? DisplayName, int ProjectTy
 
 public record AttachRequest(string? AccessToken, string? Folder);
 
-public record UsersRequest(List<UserRequest>? Users);
+public record UsersRequest(List<UserRequest>? Users, string? Message);
 
 public record StorageRequest(string? ProjectUserToken, long Bytes);
 

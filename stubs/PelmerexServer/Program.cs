@@ -1,6 +1,6 @@
 // Stand-in for the Pelmerex status web service (accounts, billing, projects, files, updates) that
 // the desktop client calls under STATUSENDPOINT minus "PelmerexStatus/PelmerexStatus.asmx". The
-// HTTP contract is in /tmp/team/api.md. Nothing here is the real service.
+// routes below are its HTTP contract. Nothing here is the real service.
 using System.Text;
 
 namespace PelmerexServer;

@@ -158,6 +158,15 @@ public class ServerState
         }
 
         SetUsers(link, request.Users ?? []);
+        if (!string.IsNullOrWhiteSpace(request.Message))
+        {
+            // The owner's message goes with the e-mail to each user (printed, as the invites are).
+            foreach (var member in link.Project.Members.Where(item => !item.Removed && item != link.Member))
+            {
+                Log.WriteLine($"MESSAGE {member.Email}: {request.Message}");
+            }
+        }
+
         return new { users = UsersOf(link) };
     });
 

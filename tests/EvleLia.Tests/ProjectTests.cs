@@ -20,6 +20,7 @@ public class ProjectTests
         await app.TransferredAsync(folder);
         Assert.Matches(@"INVITE member1@example.com pelmerex://fullregistration\?accesstoken=[0-9a-f-]{36}\n", server.Log);
         Assert.Matches(@"INVITE member2@example.com pelmerex://fullregistration\?accesstoken=[0-9a-f-]{36}\n", server.Log);
+        Assert.Contains("MESSAGE member1@example.com: Please have a look\n", server.Log);
         var token = app.Token(folder);
         Assert.Equal("member1@example.com 1,member2@example.com 2", app.Scalar(
             "SELECT group_concat(Email || ' ' || ShareType) FROM (SELECT * FROM zp_ProjectUser WHERE ProjectUserToken = $t ORDER BY Email)", ("$t", token)));

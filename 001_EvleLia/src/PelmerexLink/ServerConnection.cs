@@ -112,9 +112,9 @@ public class ServerConnection
     public async Task<List<ProjectUserUsage>> GetActivityAsync(string projectUserToken, Settings? settings = null) =>
         (await SendAsync(HttpMethod.Get, $"api/links/{projectUserToken}/activity", null, settings)).GetProperty("activity").Deserialize<List<ProjectUserUsage>>(JsonOptions)!;
 
-    public async Task<List<ServerProjectUser>> UpdateUsersAsync(string projectUserToken, IEnumerable<ProjectUserModel> users, Settings? settings = null)
+    public async Task<List<ServerProjectUser>> UpdateUsersAsync(string projectUserToken, IEnumerable<ProjectUserModel> users, Settings? settings = null, string? message = null)
     {
-        var body = new { users = users.Select(user => new { email = user.Email, shareType = (int)user.ShareType }) };
+        var body = new { users = users.Select(user => new { email = user.Email, shareType = (int)user.ShareType }), message };
         return (await SendAsync(HttpMethod.Put, $"api/links/{projectUserToken}/users", body, settings)).GetProperty("users").Deserialize<List<ServerProjectUser>>(JsonOptions)!;
     }
 

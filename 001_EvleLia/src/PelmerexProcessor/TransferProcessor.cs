@@ -83,7 +83,7 @@ public class TransferProcessor
         Run(_dataAccessor, "DELETE FROM zp_ScheduledTransfer WHERE TransferId = $id", ("$id", row["TransferId"]));
         if (_fileIndex.GetProject(token) is { } project)
         {
-            await RunAsync(project, (TransferTypes)Convert.ToInt32(row["TransferType"]), Convert.ToInt64(row["Bytes"]), Convert.ToInt64(row["FirstShare"]) != 0);
+            await RunAsync(project, (TransferTypes)Convert.ToInt32(row["TransferType"]), Convert.ToInt64(row["Bytes"]), Convert.ToInt64(row["FirstShare"]) != 0, (string)row["EmailMessage"]);
         }
 
         RunningProjectUserToken = null;
@@ -119,7 +119,7 @@ public class TransferProcessor
     /// Runs a transfer; its status starts with the scheduled bytes (at least 1) as its size, which
     /// the page reads once to tell the direction.
     /// </summary>
-    private async Task RunAsync(ProjectModel project, TransferTypes transferType, long bytes, bool firstShare)
+    private async Task RunAsync(ProjectModel project, TransferTypes transferType, long bytes, bool firstShare, string emailMessage)
     {
         var token = project.ProjectUserToken;
         var activityType = transferType == TransferTypes.Upload ? "SYNCUP" : "SYNCDOWN";
@@ -130,7 +130,7 @@ public class TransferProcessor
         string errorStatus;
         try
         {
-            errorStatus = transferType == TransferTypes.Upload ? await UploadAsync(project, firstShare) : await DownloadAsync(project, () => critical = true);
+            errorStatus = transferType == TransferTypes.Upload ? await UploadAsync(project, firstShare, emailMessage) : await DownloadAsync(project, () => critical = true);
         }
         catch (Exception ex)
         {
@@ -156,15 +156,15 @@ public class TransferProcessor
     }
 
     /// <summary>
-    /// On the first upload of a newly shared folder the owner's user list goes first; then the new
-    /// and modified files, then the deletions.
+    /// On the first upload of a newly shared folder the owner's user list goes first, with the
+    /// owner's message for the users; then the new and modified files, then the deletions.
     /// </summary>
-    private async Task<string> UploadAsync(ProjectModel project, bool firstShare)
+    private async Task<string> UploadAsync(ProjectModel project, bool firstShare, string emailMessage)
     {
         var token = project.ProjectUserToken;
         if (firstShare && project.Owner)
         {
-            new ProjectUpdateUserListLocal(_dataAccessor).UpdateUsers(token, (await _server.UpdateUsersAsync(token, project.ProjectUsers, _settings))
+            new ProjectUpdateUserListLocal(_dataAccessor).UpdateUsers(token, (await _server.UpdateUsersAsync(token, project.ProjectUsers, _settings, emailMessage))
                 .Select(user => new ProjectUserModel(user.ExternalToken, user.Name, user.Email, user.DeviceName, (ShareTypes)user.ShareType, user.ShareDate)).ToList());
         }
 
