@@ -154,8 +154,7 @@ public class WorkController : IWorkController
         }
 
         // A project whose transfer waits or runs gets its full check once the transfer is over.
-        var scheduled = _dataAccessor.Retrieve(new DataRequest("SELECT ProjectUserToken FROM zp_ScheduledTransfer", null, null), string.Empty)!
-            .Tables[0].Rows.Cast<System.Data.DataRow>().Select(row => row[0].ToString()).ToHashSet();
+        var scheduled = Query(_dataAccessor, "SELECT ProjectUserToken FROM zp_ScheduledTransfer").Select(row => row[0].ToString()).ToHashSet();
         foreach (var project in projects.Where(item => !_projects.ContainsKey(item.ProjectUserToken) && item.ProjectUserToken != _processor?.RunningProjectUserToken && !scheduled.Contains(item.ProjectUserToken)))
         {
             var token = project.ProjectUserToken;
