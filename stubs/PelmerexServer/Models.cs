@@ -98,7 +98,7 @@ public record PathsRequest(List<string>? Paths);
 
 public record ItemTokensRequest(List<string>? ItemTokens);
 
-public record ActivityRequest(string? TransferType, string? TransferStatus);
+public record ActivityRequest(string? TransferType, string? TransferStatus, string? Message);
 
 public record SubscriptionRequest(string? Email, bool Active);
 

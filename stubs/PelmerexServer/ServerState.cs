@@ -301,6 +301,13 @@ public class ServerState
         var link = RequireLink(projectUserToken, caller);
         link.Project.Activity.Insert(0, new ActivityRecord(NameOf(link.Member.Email), link.Member.Email, link.DeviceName,
             request.TransferType ?? string.Empty, request.TransferStatus ?? string.Empty, DateTime.UtcNow.ToString("o")));
+        if (request.TransferStatus == "COMPLETE" && request.Message != "#~#ZP_NOEMAILS#~#")
+        {
+            // The e-mail to the user who made the transfer (printed, as the invites are).
+            var transfer = request.TransferType == "SYNCUP" ? "Upload" : "Download";
+            Log.WriteLine($"EMAIL {link.Member.Email}: {transfer} of {link.Project.DisplayName} completed" + (string.IsNullOrEmpty(request.Message) ? "" : $" - {request.Message}"));
+        }
+
         return new { };
     });
 

@@ -89,12 +89,27 @@ public class ProjectTests
         Assert.Contains("ProjectUsersList: No one else shares this folder.", await app.RunAsync("click TabProjectUsers", "show"));
         Assert.Matches(@"ProjectUserUsageCollection\[0\] Label: owner@example.com\n.*\n.*\[0\] Label: Upload complete\n", await app.RunAsync("click TabProjectActivity", "show"));
 
-        // The send-emails toggle is stored.
+        // The send-emails toggle is stored; the server e-mails a transfer's user only while it is on.
         Task<bool> SendEmailsStyled(string key) => app.UiAsync(page => ((VisualElement)page.FindByName("Summary_SendEmails")).Style == page.Resources[key]);
+        int Emails() => Regex.Matches(server.Log, "EMAIL owner@example.com: Upload of Gamma completed\n").Count;
+        async Task UploadChangeAsync(string text)
+        {
+            TestData.Write(folder, "a.txt", text);
+            await app.UntilAsync("UploadButton: Upload", "click Menu_UploadsAndDownloads");
+            await app.UntilAsync("NOTIFY", "row UploadDownloadList 0 UploadButton");
+            await app.RunAsync("click Menu_ManageProjects", "row AllProjectsGrid 0 ManageButton", "click TabProjectDetails");
+        }
+
         Assert.True(await SendEmailsStyled("ZPCheckboxWithTextSelected"));
+        Assert.Equal(1, Emails());
         await app.RunAsync("click TabProjectDetails", "click Summary_SendEmails");
         Assert.Equal(0L, app.Scalar("SELECT SendEmails FROM zp_Project WHERE ProjectUserToken = $t", ("$t", token)));
         Assert.True(await SendEmailsStyled("ZPCheckboxWithTextUnselected"));
+        await UploadChangeAsync("no e-mail");
+        Assert.Equal(1, Emails());
+        await app.RunAsync("click Summary_SendEmails");
+        await UploadChangeAsync("e-mail");
+        Assert.Equal(2, Emails());
 
         // Unlinking asks first; yes removes the folder from the list and its local rows.
         output = await app.RunAsync("click UnlinkProjectButton", "answer no", "show");

@@ -9,6 +9,17 @@ public class TransferTests
     static Task<string> AttachAsync(AppSession app, TestServer server, string email, string folder) =>
         app.RunAsync("click Menu_AttachProject", $"type AccessToken {server.InviteToken(email)}", "pick " + folder, "click AttachProjectButton");
 
+    /// <summary>
+    /// Keeps each status the engine writes from now on; gives how many showed a 3 MiB file part-way
+    /// through, with the transfer's bytes done at least as far.
+    /// </summary>
+    static Func<long> RecordBigFileProgress(AppSession app)
+    {
+        app.Execute("CREATE TABLE TestProgress (TaskCurrent, TaskMax, MainCurrent)");
+        app.Execute("CREATE TRIGGER TestProgressed AFTER UPDATE ON zp_TransferStatus BEGIN INSERT INTO TestProgress VALUES (NEW.TaskCurrent, NEW.TaskMax, NEW.MainCurrent); END");
+        return () => (long)app.Scalar("SELECT COUNT(*) FROM TestProgress WHERE TaskMax = 3145728 AND TaskCurrent > 0 AND TaskCurrent < TaskMax AND MainCurrent >= TaskCurrent")!;
+    }
+
     [Fact]
     public async Task MemberDownloadsSharedFilesAndTheirUploadReachesTheOwner()
     {
@@ -37,19 +48,27 @@ public class TransferTests
             Assert.Equal("world!", File.ReadAllText(Path.Combine(folder, "sub", "b.txt")));
             Assert.Contains("UploadDownloadList: There is nothing to upload or download.", await member.UntilAsync("nothing to upload"));
 
-            // A file the 2-way member changes is an upload for them.
+            // A file the 2-way member changes and one they add are an upload for them; the file
+            // progress moves while the big one is sent.
             TestData.Write(folder, "a.txt", "hello again");
-            await member.UntilAsync("UploadButton: Upload 11 B\n");
+            File.WriteAllBytes(Path.Combine(folder, "big.bin"), new byte[3145728]);
+            await member.UntilAsync("UploadButton: Upload 3 MB\n");
+            var uploadProgress = RecordBigFileProgress(member);
             output = await member.UntilAsync("NOTIFY", "row UploadDownloadList 0 UploadButton");
             Assert.Contains("NOTIFY Pelmerex: Upload for Alpha completed.\n", output);
+            Assert.True(uploadProgress() > 0);
         }
 
         // Once uploaded, it is a download for the owner.
         await using var owner = await AppSession.StartAsync(server, ownerHome);
-        await owner.UntilAsync("DownloadButton: Download 11 B\n", "click Menu_UploadsAndDownloads");
-        var summary = await owner.UntilAsync("DownloadItemsCollection[0]", "row UploadDownloadList 0 SummaryButton", "show");
+        await owner.UntilAsync("DownloadButton: Download 3 MB\n", "click Menu_UploadsAndDownloads");
+        var summary = await owner.UntilAsync("DownloadItemsCollection[1]", "row UploadDownloadList 0 SummaryButton", "show");
         Assert.Matches(@"\[0\] Label: a.txt\n.*\[0\] Label: Modified\n", summary);
-        Assert.DoesNotContain("DownloadItemsCollection[1]", summary);
+        Assert.Matches(@"\[1\] Label: big.bin\n.*\[1\] Label: New\n", summary);
+        Assert.DoesNotContain("DownloadItemsCollection[2]", summary);
+        var downloadProgress = RecordBigFileProgress(owner);
+        Assert.Contains("NOTIFY Pelmerex: Download for Alpha completed.\n", await owner.UntilAsync("NOTIFY", "click BackToUpDownButton", "row UploadDownloadList 0 DownloadButton"));
+        Assert.True(downloadProgress() > 0);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using LorraLix.Data;
@@ -43,6 +44,8 @@ public class ServerConnection
     private static readonly HttpClient Client = new() { Timeout = TimeSpan.FromMinutes(30) };
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
+    private const int ChunkBytes = 512 * 1024;
+
     private readonly ISettingsLoader _settingsLoader;
     private readonly IDataAccessor _dataAccessor;
 
@@ -75,23 +78,23 @@ public class ServerConnection
         return Enum.Parse<ValidateTransferRequestResult>(answer.GetProperty("result").GetString()!);
     }
 
-    public async Task UploadFileAsync(string projectUserToken, string relativePath, string filePath, DateTime modified, Settings? settings = null)
+    public async Task UploadFileAsync(string projectUserToken, string relativePath, string filePath, DateTime modified, Settings? settings = null, Action<long>? progress = null)
     {
         await using var file = File.OpenRead(filePath);
         var stamp = Uri.EscapeDataString(modified.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture));
-        using var response = await SendRawAsync(HttpMethod.Put, $"{FilePath(projectUserToken, relativePath)}&modified={stamp}", new StreamContent(file), settings);
+        using var response = await SendRawAsync(HttpMethod.Put, $"{FilePath(projectUserToken, relativePath)}&modified={stamp}", new ChunkedContent(file, progress), settings);
     }
 
     public Task DeleteFilesAsync(string projectUserToken, IEnumerable<string> relativePaths, Settings? settings = null) =>
         SendAsync(HttpMethod.Post, $"api/links/{projectUserToken}/deleted", new { paths = relativePaths }, settings);
 
-    public async Task DownloadFileAsync(string projectUserToken, string relativePath, string targetFilePath, Settings? settings = null)
+    public async Task DownloadFileAsync(string projectUserToken, string relativePath, string targetFilePath, Settings? settings = null, Action<long>? progress = null)
     {
         using var response = await SendRawAsync(HttpMethod.Get, FilePath(projectUserToken, relativePath), null, settings);
         Directory.CreateDirectory(Path.GetDirectoryName(targetFilePath)!);
         await using (var output = File.Create(targetFilePath))
         {
-            await response.Content.CopyToAsync(output);
+            await CopyInChunksAsync(await response.Content.ReadAsStreamAsync(), output, progress);
         }
 
         if (response.Headers.TryGetValues("Modified", out var values))
@@ -106,8 +109,8 @@ public class ServerConnection
     public Task CompleteDownloadItemsAsync(string projectUserToken, IEnumerable<string> itemTokens, Settings? settings = null) =>
         SendAsync(HttpMethod.Post, $"api/links/{projectUserToken}/downloads/done", new { itemTokens }, settings);
 
-    public Task AddActivityAsync(string projectUserToken, string transferType, string transferStatus, Settings? settings = null) =>
-        SendAsync(HttpMethod.Post, $"api/links/{projectUserToken}/activity", new { transferType, transferStatus }, settings);
+    public Task AddActivityAsync(string projectUserToken, string transferType, string transferStatus, Settings? settings = null, string message = "") =>
+        SendAsync(HttpMethod.Post, $"api/links/{projectUserToken}/activity", new { transferType, transferStatus, message }, settings);
 
     public async Task<List<ProjectUserUsage>> GetActivityAsync(string projectUserToken, Settings? settings = null) =>
         (await SendAsync(HttpMethod.Get, $"api/links/{projectUserToken}/activity", null, settings)).GetProperty("activity").Deserialize<List<ProjectUserUsage>>(JsonOptions)!;
@@ -123,6 +126,19 @@ public class ServerConnection
 
     public Task<RealtimeResult> GetRealtimeAsync(Settings? settings = null) =>
         SendAsync<RealtimeResult>(HttpMethod.Get, "api/realtime", null, settings);
+
+    /// <summary>
+    /// Copies a file's bytes a chunk at a time, giving the bytes copied so far after each chunk.
+    /// </summary>
+    private static async Task CopyInChunksAsync(Stream source, Stream target, Action<long>? progress)
+    {
+        var chunk = new byte[ChunkBytes];
+        long done = 0;
+        for (int read; (read = await source.ReadAtLeastAsync(chunk, chunk.Length, false)) > 0; progress?.Invoke(done += read))
+        {
+            await target.WriteAsync(chunk.AsMemory(0, read));
+        }
+    }
 
     private static string FilePath(string projectUserToken, string relativePath) =>
         $"api/links/{projectUserToken}/file?path={Uri.EscapeDataString(relativePath.Replace('\\', '/'))}";
@@ -141,7 +157,7 @@ public class ServerConnection
             request.Headers.Add("LoginToken", loginToken);
         }
 
-        var response = await Client.SendAsync(request);
+        var response = await Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
         if (response.IsSuccessStatusCode)
         {
             return response;
@@ -162,4 +178,18 @@ public class ServerConnection
     }
 
     #endregion
+
+    /// <summary>
+    /// An uploaded file's content, sent in chunks.
+    /// </summary>
+    private sealed class ChunkedContent(Stream file, Action<long>? progress) : HttpContent
+    {
+        protected override Task SerializeToStreamAsync(Stream stream, TransportContext? context) => CopyInChunksAsync(file, stream, progress);
+
+        protected override bool TryComputeLength(out long length)
+        {
+            length = file.Length;
+            return true;
+        }
+    }
 }

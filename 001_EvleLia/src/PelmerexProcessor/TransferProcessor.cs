@@ -92,15 +92,15 @@ public class TransferProcessor
 
     /// <summary>
     /// Copies the project's activity from the server into zp_ProjectActivity, after adding this
-    /// device's transfer when one is given; a failure only goes to the log.
+    /// device's transfer with its e-mail message when one is given; a failure only goes to the log.
     /// </summary>
-    public async Task RefreshActivityAsync(string projectUserToken, string? activityType = null, string activityStatus = "")
+    public async Task RefreshActivityAsync(string projectUserToken, string? activityType = null, string activityStatus = "", string emailMessage = "")
     {
         try
         {
             if (activityType != null)
             {
-                await _server.AddActivityAsync(projectUserToken, activityType, activityStatus, _settings);
+                await _server.AddActivityAsync(projectUserToken, activityType, activityStatus, _settings, emailMessage);
             }
 
             _dataAccessor.Execute((await _server.GetActivityAsync(projectUserToken, _settings))
@@ -144,7 +144,7 @@ public class TransferProcessor
             SetStatus(complete ? "Completed" : "Failed", string.Empty, complete ? long.MaxValue : null, 0, critical, errorStatus);
             Run(_dataAccessor, "UPDATE zp_Project SET LastTransferCritical = $critical, LastErrorStatus = $error WHERE ProjectUserToken = $token",
                 ("$critical", critical), ("$error", errorStatus), ("$token", token));
-            await RefreshActivityAsync(token, activityType, complete ? "COMPLETE" : "ERROR");
+            await RefreshActivityAsync(token, activityType, complete ? "COMPLETE" : "ERROR", emailMessage);
             TransferProcessEvent?.Invoke(this, new FileTransferStatusArgs(token, complete ? "TRANSFER_COMPLETE" : critical ? "ERROR_CRITICAL" : "TRANSFER_ROLLBACK"));
             await Task.Delay(FinalStatusMilliseconds);
         }
@@ -179,7 +179,7 @@ public class TransferProcessor
             SetStatus($"Uploading {i + 1} of {files.Count} files", files[i].RelativePath, done, files[i].Size);
             if (file.Exists)
             {
-                await _server.UploadFileAsync(token, files[i].RelativePath, file.FullName, file.LastWriteTimeUtc, _settings);
+                await _server.UploadFileAsync(token, files[i].RelativePath, file.FullName, file.LastWriteTimeUtc, _settings, SetProgress(done));
                 _dataAccessor.Execute([IndexFile(token, files[i].RelativePath, file)], string.Empty);
             }
         }
@@ -226,7 +226,7 @@ public class TransferProcessor
                 if (!item.Deleted)
                 {
                     SetStatus($"Downloading {files.IndexOf(item) + 1} of {files.Count} files", item.Path, done, item.Size);
-                    await _server.DownloadFileAsync(token, item.Path, tempFile, _settings);
+                    await _server.DownloadFileAsync(token, item.Path, tempFile, _settings, SetProgress(done));
                 }
 
                 try
@@ -302,6 +302,12 @@ public class TransferProcessor
         Run(_dataAccessor, "UPDATE zp_TransferStatus SET MainCurrent = MIN(COALESCE($current, MainCurrent), MainMax), MainDescription = $main, " +
             "TaskMax = $taskMax, TaskCurrent = 0, TaskDescription = $task, IsCriticalError = $critical, ErrorStatus = $error",
             ("$current", mainCurrent), ("$main", mainDescription), ("$taskMax", taskMax), ("$task", taskDescription), ("$critical", critical), ("$error", errorStatus));
+
+    /// <summary>
+    /// Writes the bytes done of the current file, and of the transfer, as each chunk goes through.
+    /// </summary>
+    private Action<long> SetProgress(long doneBefore) => bytes =>
+        Run(_dataAccessor, "UPDATE zp_TransferStatus SET MainCurrent = MIN($main, MainMax), TaskCurrent = $task", ("$main", doneBefore + bytes), ("$task", bytes));
 
     #endregion
 }
