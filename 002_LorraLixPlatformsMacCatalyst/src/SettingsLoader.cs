@@ -77,7 +77,6 @@ public class SettingsLoader : ISettingsLoader
             WebsiteURL = Value("WEBSITEURL"),
             WebsiteAccountURL = Value("WEBSITEACCOUNTURL"),
             TempFolderPath = Path.Combine(PelmerexFolderPath, "PelmerexTemp"),
-            DatabaseFilePath = DatabaseFilePath,
             ResourcesFolderPath = Path.Combine(PelmerexFolderPath, "Resources")
         };
         settings.StatusWebserviceConnection.EndPoint = Value("STATUSENDPOINT");

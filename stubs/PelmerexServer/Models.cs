@@ -106,7 +106,7 @@ public record UserResult(string Email, string DisplayName, string LoginToken, bo
 
 public record ProjectUserResult(string ExternalToken, string Name, string Email, string DeviceName, int ShareType, string ShareDate);
 
-public record ProjectResult(string ProjectToken, string ProjectUserToken, string DisplayName, string Folder, int ProjectType, int ShareType, bool Owner, List<ProjectUserResult> Users);
+public record ProjectResult(string ProjectToken, string ProjectUserToken, string DisplayName, int ProjectType, int ShareType, bool Owner, List<ProjectUserResult> Users);
 
 /// <summary>
 /// A refused call: answered as HTTP 400 with {"error": code}.

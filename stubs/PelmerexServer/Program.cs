@@ -65,7 +65,6 @@ public static class Program
         app.MapPost("/api/projects", (RegisterRequest request, HttpContext context) => state.Register(request, Who(context)));
         app.MapPost("/api/projects/attach", (AttachRequest request, HttpContext context) => state.Attach(request, Who(context)));
         app.MapPost("/api/storage", (StorageRequest request, HttpContext context) => state.Storage(request, Who(context)));
-        app.MapGet("/api/links/{put}/users", (string put, HttpContext context) => state.Users(put, Who(context)));
         app.MapPut("/api/links/{put}/users", (string put, UsersRequest request, HttpContext context) => state.UpdateUsers(put, request, Who(context)));
         app.MapDelete("/api/links/{put}", (string put, HttpContext context) => state.Remove(put, Who(context)));
 

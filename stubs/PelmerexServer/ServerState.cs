@@ -147,8 +147,6 @@ public class ServerState
         return ProjectOf(link);
     });
 
-    public object Users(string projectUserToken, Caller caller) => Locked(() => new { users = UsersOf(RequireLink(projectUserToken, caller)) });
-
     public object UpdateUsers(string projectUserToken, UsersRequest request, Caller caller) => Locked(() =>
     {
         var link = RequireLink(projectUserToken, caller);
@@ -410,7 +408,7 @@ public class ServerState
     private List<ProjectUserResult> UsersOf(Link link) => link.Project.Members.Where(item => !item.Removed && item != link.Member)
         .Select(item => new ProjectUserResult(item.ExternalToken, NameOf(item.Email), item.Email, item.DeviceName, item.ShareType, item.ShareDate)).ToList();
 
-    private ProjectResult ProjectOf(Link link) => new(link.Project.Token, link.Token, link.Project.DisplayName, link.Folder,
+    private ProjectResult ProjectOf(Link link) => new(link.Project.Token, link.Token, link.Project.DisplayName,
         link.Project.ProjectType, link.Member.ShareType, IsOwnerLink(link), UsersOf(link));
 
     /// <summary>

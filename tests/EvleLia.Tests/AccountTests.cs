@@ -10,17 +10,8 @@ namespace EvleLia.Tests;
 [Collection(AppCollection.Name)]
 public class AccountTests
 {
-    /// <summary>
-    /// Runs the commands, then shows until text appears; gives all that was printed.
-    /// </summary>
-    internal static async Task<string> UntilAsync(AppSession app, string text, params string[] commands)
-    {
-        var output = await app.RunAsync(commands);
-        return output.Contains(text) ? output : output + await app.WaitForAsync(text);
-    }
-
     internal static Task<string> LogInAsync(AppSession app, string email, string password, string until = "Button LogInOut: Log Out") =>
-        UntilAsync(app, until, $"type Login_Email {email}", $"type Login_Password {password}", "click LoginButton");
+        app.UntilAsync(until, $"type Login_Email {email}", $"type Login_Password {password}", "click LoginButton");
 
     static string Setting(AppSession app, string name) => (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = $n", ("$n", name))!;
 
@@ -30,23 +21,23 @@ public class AccountTests
         await using var server = await TestServer.StartAsync();
         await using var app = await AppSession.StartAsync(server);
 
-        var output = await UntilAsync(app, "incorrect", "click LogInOut", "click LoginButton",
+        var output = await app.UntilAsync("incorrect", "click LogInOut", "click LoginButton",
             "type Login_Email owner@example.com", "type Login_Password wrong", "click LoginButton");
         Assert.Contains("ALERT Log In: Please enter your e-mail address and password. [OK]", output);
         Assert.Contains("ALERT Log In: The e-mail address or password is incorrect. [OK]", output);
         Assert.Null(app.Scalar("SELECT Email FROM zp_User"));
 
-        output = await UntilAsync(app, "Log Out", "type Login_Password owner-pass", "click LoginButton", "show");
+        output = await app.UntilAsync("Log Out", "type Login_Password owner-pass", "click LoginButton", "show");
         Assert.Contains("Label AccountHolder: Olivia Owner\nButton LogInOut: Log Out\n", output);
         Assert.Equal("owner@example.com", app.Scalar("SELECT Email FROM zp_User"));
         await app.DisposeAsync();
 
         await using var again = await AppSession.StartAsync(server, app.Home);
         Assert.Contains("Label AccountHolder: Olivia Owner\nButton LogInOut: Log Out\n", await again.RunAsync("show"));
-        Assert.Contains("ALERT Log Out: Do you want to log out? [Yes/No]", await UntilAsync(again, "ALERT Log Out", "click LogInOut"));
+        Assert.Contains("ALERT Log Out: Do you want to log out? [Yes/No]", await again.UntilAsync("ALERT Log Out", "click LogInOut"));
         Assert.Contains("Olivia Owner", await again.RunAsync("answer no", "show"));
-        await UntilAsync(again, "ALERT Log Out", "click LogInOut");
-        Assert.Contains("Label AccountHolder: Guest User\nButton LogInOut: Log In\n", await UntilAsync(again, "Guest User", "answer yes"));
+        await again.UntilAsync("ALERT Log Out", "click LogInOut");
+        Assert.Contains("Label AccountHolder: Guest User\nButton LogInOut: Log In\n", await again.UntilAsync("Guest User", "answer yes"));
         Assert.Equal(0L, again.Scalar("SELECT COUNT(*) FROM zp_User"));
     }
 
@@ -62,12 +53,12 @@ public class AccountTests
         // A member without a subscription is told to ask the owner; only the owner gets the button.
         output = await LogInAsync(app, "member1@example.com", "member1-pass", "Please ask the owner");
         Assert.DoesNotContain("SubscriptionButton", output);
-        await UntilAsync(app, "ALERT Log Out", "click LogInOut");
-        await UntilAsync(app, "Guest User", "answer yes");
+        await app.UntilAsync("ALERT Log Out", "click LogInOut");
+        await app.UntilAsync("Guest User", "answer yes");
 
         output = await LogInAsync(app, "owner@example.com", "owner-pass", "Button SubscriptionButton: Subscribe");
         Assert.DoesNotContain("BrowseButton", output);
-        var url = Regex.Match(await UntilAsync(app, "OPEN URL", "click SubscriptionButton"), @"OPEN URL (\S+)").Groups[1].Value;
+        var url = Regex.Match(await app.UntilAsync("OPEN URL", "click SubscriptionButton"), @"OPEN URL (\S+)").Groups[1].Value;
         Assert.Matches($"^https://{Regex.Escape(Setting(app, "WEBSITEACCOUNTURL"))}/appsso\\?commandtoken=[0-9a-f-]{{36}}" +
             $"&logintoken={app.Scalar("SELECT LoginToken FROM zp_User")}&devicetoken={Setting(app, "DEVICETOKEN")}$", url);
 
@@ -105,7 +96,7 @@ public class AccountTests
         await using var server = await TestServer.StartAsync();
         await using var app = await AppSession.StartAsync(server);
 
-        var output = await UntilAsync(app, "ALERT Check for Updates", "click Menu_About", "click PelmerexWebsite", "click CheckForUpdatesButton");
+        var output = await app.UntilAsync("ALERT Check for Updates", "click Menu_About", "click PelmerexWebsite", "click CheckForUpdatesButton");
         Assert.Contains($"OPEN URL https://{Setting(app, "WEBSITEURL")}/\n", output);
         Assert.Contains("ALERT Check for Updates: Pelmerex is up to date. [OK]", output);
     }

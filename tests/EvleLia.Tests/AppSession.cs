@@ -91,23 +91,6 @@ public sealed class AppSession : IAsyncDisposable
         return output;
     }
 
-    /// <summary>
-    /// Runs `show` until its output holds the text, for work the app does in the background.
-    /// </summary>
-    public async Task<string> WaitForAsync(string text, int seconds = 30)
-    {
-        var output = string.Empty;
-        for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end;)
-        {
-            output = await Host.RunAsync("show");
-            if (output.Contains(text))
-                return output;
-            await Task.Delay(500);
-        }
-
-        throw new Xunit.Sdk.XunitException($"'{text}' did not appear:\n{output}");
-    }
-
     public async ValueTask DisposeAsync()
     {
         if (!Host.Ended.IsCompleted)

@@ -42,14 +42,14 @@ public class StartTests
         await using var app = await AppSession.StartAsync(server, null, false, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"));
 
         // The licence is not accepted yet: the update page goes on to it.
-        Assert.Contains("PAGE EULAPage", await app.WaitForAsync("PAGE EULAPage"));
+        Assert.Contains("PAGE EULAPage", await app.UntilAsync("PAGE EULAPage"));
         Assert.Equal(AppSession.VersionToken, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
         Assert.Equal("1.0.0", app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
         await app.DisposeAsync();
 
         // Accepted: on to the main page.
         await using var again = await AppSession.StartAsync(server, app.Home, true, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"), ("EULA", "accepted"));
-        await again.WaitForAsync("PAGE MainPage");
+        await again.UntilAsync("PAGE MainPage");
         Assert.Equal(AppSession.VersionToken, again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
         Assert.Equal("1.0.0", again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
     }

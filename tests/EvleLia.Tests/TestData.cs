@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace EvleLia.Tests;
 
 /// <summary>
-/// Helpers of the project, rule and transfer tests: folders with a few files, logging in and
+/// Helpers of the page tests: folders with a few files, waiting for a text, logging in and
 /// sharing through the pages, and reading the shown page on the UI thread.
 /// </summary>
 static class TestData

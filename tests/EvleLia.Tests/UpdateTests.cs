@@ -42,14 +42,14 @@ public class UpdateTests
         await using var server = await TestServer.StartAsync(Newer);
         await using var app = await AppSession.StartAsync(server, home);
 
-        await app.WaitForAsync(StartPrompt);
+        await app.UntilAsync(StartPrompt);
         Assert.False(Directory.Exists(update));
 
         var output = await app.RunAsync("answer no", "show");
         Assert.Contains("Button Menu_About: About\n", output);
         Assert.DoesNotContain("Preparing update", output);
 
-        Assert.Contains(StartPrompt, await UntilAsync(app, StartPrompt, "click Menu_About", "click CheckForUpdatesButton"));
+        Assert.Contains(StartPrompt, await app.UntilAsync(StartPrompt, "click Menu_About", "click CheckForUpdatesButton"));
         output = await app.RunAsync("answer no", "show");
         Assert.Contains("Button CheckForUpdatesButton: Check for Updates\n", output);
         Assert.False(app.Host.Ended.IsCompleted);
@@ -61,7 +61,7 @@ public class UpdateTests
     {
         await using var server = await TestServer.StartAsync(Newer);
         await using var app = await AppSession.StartAsync(server);
-        await app.WaitForAsync(StartPrompt);
+        await app.UntilAsync(StartPrompt);
         await app.RunAsync("answer no");
 
         await LogInAsync(app, "owner@example.com", "owner-pass",

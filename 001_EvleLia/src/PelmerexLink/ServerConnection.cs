@@ -18,7 +18,7 @@ public record ServerUser(string Email, string DisplayName, string LoginToken, bo
 
 public record ServerProjectUser(string ExternalToken, string Name, string Email, string DeviceName, int ShareType, string ShareDate);
 
-public record ServerProject(string ProjectToken, string ProjectUserToken, string DisplayName, string Folder, int ProjectType, int ShareType, bool Owner, List<ServerProjectUser> Users);
+public record ServerProject(string ProjectToken, string ProjectUserToken, string DisplayName, int ProjectType, int ShareType, bool Owner, List<ServerProjectUser> Users);
 
 public record DownloadItem(string ItemToken, string ItemType, string RelativePath, string Status, long Size, DateTime ModifiedDate);
 
@@ -120,9 +120,6 @@ public class ServerConnection
         var body = new { users = users.Select(user => new { email = user.Email, shareType = (int)user.ShareType }), message };
         return (await SendAsync(HttpMethod.Put, $"api/links/{projectUserToken}/users", body, settings)).GetProperty("users").Deserialize<List<ServerProjectUser>>(JsonOptions)!;
     }
-
-    public async Task<List<ServerProjectUser>> GetUsersAsync(string projectUserToken, Settings? settings = null) =>
-        (await SendAsync(HttpMethod.Get, $"api/links/{projectUserToken}/users", null, settings)).GetProperty("users").Deserialize<List<ServerProjectUser>>(JsonOptions)!;
 
     public Task<RealtimeResult> GetRealtimeAsync(Settings? settings = null) =>
         SendAsync<RealtimeResult>(HttpMethod.Get, "api/realtime", null, settings);

@@ -42,8 +42,6 @@ public class TransferDirectionModel : ObservableModel
 
     public string SizeDisplay => SizeFormatter.FormatByteAmount(_transferAmount > 0 ? _transferAmount : _amount);
 
-    public bool CriticalError { get; private set; }
-
     public bool Enabled { get => _enabled; set => SetProperty(ref _enabled, value); }
 
     public Style? ButtonStyle { get => _buttonStyle; set => SetProperty(ref _buttonStyle, value); }
@@ -66,7 +64,6 @@ public class TransferDirectionModel : ObservableModel
 
     public void SetCriticalErrorStatus(bool criticalError)
     {
-        CriticalError = criticalError;
         if (criticalError)
         {
             Enabled = false;

@@ -5,5 +5,9 @@ namespace EvleLia.PlatformsInterfaces;
 /// </summary>
 public interface IFolderOpener
 {
+    #region Methods
+
     void Open(string path);
+
+    #endregion
 }

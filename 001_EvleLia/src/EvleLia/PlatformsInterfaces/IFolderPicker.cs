@@ -5,5 +5,9 @@ namespace EvleLia.PlatformsInterfaces;
 /// </summary>
 public interface IFolderPicker
 {
+    #region Methods
+
     Task<string?> PickFolderAsync();
+
+    #endregion
 }

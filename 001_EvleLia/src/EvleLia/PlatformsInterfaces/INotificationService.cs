@@ -5,5 +5,9 @@ namespace EvleLia.PlatformsInterfaces;
 /// </summary>
 public interface INotificationService
 {
+    #region Methods
+
     void ShowNotification(string title, string message);
+
+    #endregion
 }

@@ -22,8 +22,6 @@ public class Settings
 
     public string? TempFolderPath { get; set; }
 
-    public string DatabaseFilePath { get; set; } = string.Empty;
-
     public string ResourcesFolderPath { get; set; } = string.Empty;
 
     public string? WebsiteURL { get; set; }

@@ -8,5 +8,9 @@ namespace PelmerexLink.Authentication;
 /// </summary>
 public interface IAuthenticateAutoLogin
 {
+    #region Methods
+
     Task<string> AuthenticateAsync(UserModel user, string target, Settings settings);
+
+    #endregion
 }

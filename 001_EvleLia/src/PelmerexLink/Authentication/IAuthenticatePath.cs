@@ -5,5 +5,9 @@ namespace PelmerexLink.Authentication;
 /// </summary>
 public interface IAuthenticatePath
 {
+    #region Methods
+
     Task<PathAuthentication> AuthenticateAsync(string folderPath);
+
+    #endregion
 }

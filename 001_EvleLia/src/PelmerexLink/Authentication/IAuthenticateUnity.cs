@@ -5,5 +5,9 @@ namespace PelmerexLink.Authentication;
 /// </summary>
 public interface IAuthenticateUnity
 {
+    #region Methods
+
     bool IsUnity(string folder);
+
+    #endregion
 }

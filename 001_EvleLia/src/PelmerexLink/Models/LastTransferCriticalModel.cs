@@ -9,7 +9,5 @@ public class LastTransferCriticalModel
 
     public bool IsCritical { get; set; }
 
-    public string ErrorStatus { get; set; } = string.Empty;
-
     #endregion
 }

@@ -23,8 +23,6 @@ public class ProjectModel : ObservableModel
 
     public string ProjectUserToken { get; set; } = string.Empty;
 
-    public string ProjectToken { get; set; } = string.Empty;
-
     public string DisplayName { get => _displayName; set => SetProperty(ref _displayName, value); }
 
     public string ProjectFolder { get => _projectFolder; set => SetProperty(ref _projectFolder, value); }

@@ -11,8 +11,6 @@ public class UserModel
 
     public string LoginToken { get; set; } = string.Empty;
 
-    public string Email { get; set; } = string.Empty;
-
     public string DisplayName { get; set; } = "Guest User";
 
     /// <summary>

@@ -8,5 +8,9 @@ namespace PelmerexLink.Product;
 /// </summary>
 public interface IUpdateChecker
 {
+    #region Methods
+
     Task<UpdateCheckResult> CheckForUpdateAsync(Settings settings);
+
+    #endregion
 }

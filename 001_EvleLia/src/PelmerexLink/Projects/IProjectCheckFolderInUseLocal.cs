@@ -5,5 +5,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectCheckFolderInUseLocal
 {
+    #region Methods
+
     bool FolderInUse(string folder);
+
+    #endregion
 }

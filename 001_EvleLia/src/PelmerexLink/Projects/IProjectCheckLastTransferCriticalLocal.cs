@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectCheckLastTransferCriticalLocal
 {
+    #region Methods
+
     LastTransferCriticalModel LastTransferCriticalData(string projectUserToken);
+
+    #endregion
 }

@@ -9,7 +9,11 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectCreate
 {
+    #region Methods
+
     Task<ProjectModel> RegisterUserAsync(string accessToken, string folder, Settings settings);
 
     Task<ProjectModel?> RegisterAsync(string folder, ProjectTypes projectType, List<ProjectUserModel> users, Settings settings);
+
+    #endregion
 }

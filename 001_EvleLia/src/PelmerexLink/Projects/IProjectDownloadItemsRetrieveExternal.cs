@@ -8,5 +8,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectDownloadItemsRetrieveExternal
 {
+    #region Methods
+
     Task RetrieveAsync(ProjectModel project, Settings settings);
+
+    #endregion
 }

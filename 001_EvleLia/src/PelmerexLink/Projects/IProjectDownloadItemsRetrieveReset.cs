@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectDownloadItemsRetrieveReset
 {
+    #region Methods
+
     Task ResetTokenAsync(ProjectModel project);
+
+    #endregion
 }

@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectGetSizeLocal
 {
+    #region Methods
+
     Task<ProjectSizeModel> GetProjectSizeAsync(string projectUserToken);
+
+    #endregion
 }

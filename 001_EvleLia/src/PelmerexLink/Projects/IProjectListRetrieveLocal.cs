@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectListRetrieveLocal
 {
+    #region Methods
+
     IEnumerable<ProjectModel> GetProjects();
+
+    #endregion
 }

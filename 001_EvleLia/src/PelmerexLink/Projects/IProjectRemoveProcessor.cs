@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectRemoveProcessor
 {
+    #region Methods
+
     Task<bool> RemoveAsync(string projectUserToken, Settings settings);
+
+    #endregion
 }

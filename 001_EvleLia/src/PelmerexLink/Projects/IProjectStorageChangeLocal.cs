@@ -5,5 +5,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectStorageChangeLocal
 {
+    #region Methods
+
     long GetTotalSize(string projectUserToken);
+
+    #endregion
 }

@@ -8,7 +8,11 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectStorageCheck
 {
+    #region Methods
+
     Task<StorageModel> CheckStorageAsync(ProjectModel project, int userCount, Settings settings);
 
     Task<StorageModel> CheckStorageAsync(string folderPath, int userCount, Settings settings);
+
+    #endregion
 }

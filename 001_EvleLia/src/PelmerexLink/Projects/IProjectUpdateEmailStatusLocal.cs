@@ -5,5 +5,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectUpdateEmailStatusLocal
 {
+    #region Methods
+
     Task SetSendEmailsAsync(string projectUserToken, bool sendEmails);
+
+    #endregion
 }

@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectUpdateUserListLocal
 {
+    #region Methods
+
     void UpdateUsers(string projectUserToken, List<ProjectUserModel> users);
+
+    #endregion
 }

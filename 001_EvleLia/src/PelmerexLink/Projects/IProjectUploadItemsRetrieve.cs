@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectUploadItemsRetrieve
 {
+    #region Methods
+
     Task<IEnumerable<ProjectTransferItemModel>> RetrieveAsync(ProjectModel project);
+
+    #endregion
 }

@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectUserListRetrieveLocal
 {
+    #region Methods
+
     Task<IEnumerable<ProjectUserModel>> RetrieveAsync(ProjectModel project);
+
+    #endregion
 }

@@ -7,5 +7,9 @@ namespace PelmerexLink.Projects;
 /// </summary>
 public interface IProjectUserUsageRetrieveLocal
 {
+    #region Methods
+
     Task<List<ProjectUserUsage>> RetrieveAsync(ProjectModel project);
+
+    #endregion
 }

@@ -27,9 +27,9 @@ public class ProjectCheckLastTransferCriticalLocal : IProjectCheckLastTransferCr
     #region Interface methods
 
     public LastTransferCriticalModel LastTransferCriticalData(string projectUserToken) =>
-        _dataAccessor.Rows("SELECT LastTransferCritical, LastErrorStatus FROM zp_Project WHERE ProjectUserToken = $token",
+        _dataAccessor.Rows("SELECT LastTransferCritical FROM zp_Project WHERE ProjectUserToken = $token",
                 ("$token", projectUserToken))
-            .Select(row => new LastTransferCriticalModel { IsCritical = row.Number("LastTransferCritical") != 0, ErrorStatus = row.Text("LastErrorStatus") })
+            .Select(row => new LastTransferCriticalModel { IsCritical = row.Number("LastTransferCritical") != 0 })
             .FirstOrDefault() ?? new LastTransferCriticalModel();
 
     #endregion

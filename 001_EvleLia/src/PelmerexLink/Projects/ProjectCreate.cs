@@ -81,7 +81,6 @@ public class ProjectCreate : IProjectCreate
         return new ProjectModel
         {
             ProjectUserToken = token,
-            ProjectToken = project.ProjectToken,
             DisplayName = project.DisplayName,
             ProjectFolder = folder,
             Owner = project.Owner,

@@ -32,7 +32,7 @@ public class ProjectListRetrieveLocal : IProjectListRetrieveLocal
             .ToLookup(row => row.Text("ProjectUserToken"), ProjectUserListRetrieveLocal.ToModel);
         return _dataAccessor.Rows(@"
                 SELECT
-                    ProjectUserToken, ProjectToken, DisplayName, ProjectFolder, Owner, ProjectType, SendEmails,
+                    ProjectUserToken, DisplayName, ProjectFolder, Owner, ProjectType, SendEmails,
                     UploadAmount, DownloadAmount, DownloadItemToken, LastTransferCritical
                 FROM
                     zp_Project
@@ -42,7 +42,6 @@ public class ProjectListRetrieveLocal : IProjectListRetrieveLocal
             .Select(row => new ProjectModel
             {
                 ProjectUserToken = row.Text("ProjectUserToken"),
-                ProjectToken = row.Text("ProjectToken"),
                 DisplayName = row.Text("DisplayName"),
                 ProjectFolder = row.Text("ProjectFolder"),
                 Owner = row.Number("Owner") != 0,

@@ -8,5 +8,9 @@ namespace PelmerexLink.Transfers;
 /// </summary>
 public interface IScheduleTransferLocal
 {
+    #region Methods
+
     Task CreateAsync(string projectUserToken, TransferTypes transferType, long bytes, string emailMessage, bool firstShare);
+
+    #endregion
 }

@@ -7,7 +7,11 @@ namespace PelmerexLink.Transfers;
 /// </summary>
 public interface ITransferStatusLocal
 {
+    #region Methods
+
     TransferStatusModel GetStatus();
 
     string GetErrorStatus();
+
+    #endregion
 }

@@ -9,5 +9,9 @@ namespace PelmerexLink.Transfers;
 /// </summary>
 public interface IValidateTransferRequest
 {
+    #region Methods
+
     Task<ValidateTransferRequestResult> ValidateAsync(string projectUserToken, TransferTypes transferType, Settings settings, StorageModel storage);
+
+    #endregion
 }

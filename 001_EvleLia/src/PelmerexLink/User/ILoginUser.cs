@@ -7,7 +7,11 @@ namespace PelmerexLink.User;
 /// </summary>
 public interface ILoginUser
 {
+    #region Methods
+
     Task<bool> LogInAsync(string email, string password, Settings settings);
 
     Task<bool> LogOutAsync();
+
+    #endregion
 }

@@ -7,7 +7,11 @@ namespace PelmerexLink.User;
 /// </summary>
 public interface IRetrieveUser
 {
+    #region Methods
+
     UserModel RetrieveUserData();
 
     Task<UserModel> RetrieveUserDataAsync();
+
+    #endregion
 }

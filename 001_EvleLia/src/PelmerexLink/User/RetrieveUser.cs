@@ -31,12 +31,11 @@ public class RetrieveUser : IRetrieveUser
 
     public UserModel RetrieveUserData()
     {
-        var row = _dataAccessor.Rows("SELECT Email, DisplayName, LoginToken, Owner, Subscription, FirstUploadComplete, OwnedProjects FROM zp_User LIMIT 1;")
+        var row = _dataAccessor.Rows("SELECT DisplayName, LoginToken, Owner, Subscription, FirstUploadComplete, OwnedProjects FROM zp_User LIMIT 1;")
             .FirstOrDefault();
         return row == null ? new UserModel() : new UserModel
         {
             LoggedIn = true,
-            Email = row.Text("Email"),
             DisplayName = row.Text("DisplayName"),
             LoginToken = row.Text("LoginToken"),
             Owner = row.Number("Owner") != 0,
