@@ -1,7 +1,6 @@
 // Stand-in for the operating system / MAUI platform backend: the UI thread with its queue and the
 // minimal handlers that MAUI has no Linux backend for. It renders nothing.
 using System.Collections.Concurrent;
-using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
 
 namespace EvleLia.Host;

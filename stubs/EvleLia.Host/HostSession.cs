@@ -8,9 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Channels;
 using EvleLia.PlatformsInterfaces;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
-using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Platform;
 
 namespace EvleLia.Host;

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using LorraLix.Data;
-using Microsoft.Extensions.DependencyInjection;
 using PelmerexLink.Authentication;
 using PelmerexLink.Models;
 using PelmerexLink.User;
@@ -12,8 +11,6 @@ public class AccountTests
 {
     internal static Task<string> LogInAsync(AppSession app, string email, string password, string until = "Button LogInOut: Log Out") =>
         app.UntilAsync(until, $"type Login_Email {email}", $"type Login_Password {password}", "click LoginButton");
-
-    static string Setting(AppSession app, string name) => (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = $n", ("$n", name))!;
 
     [Fact]
     public async Task LogInThroughPanelIsKeptAcrossRestartAndLogOutEndsIt()
@@ -59,8 +56,8 @@ public class AccountTests
         output = await LogInAsync(app, "owner@example.com", "owner-pass", "Button SubscriptionButton: Subscribe");
         Assert.DoesNotContain("BrowseButton", output);
         var url = Regex.Match(await app.UntilAsync("OPEN URL", "click SubscriptionButton"), @"OPEN URL (\S+)").Groups[1].Value;
-        Assert.Matches($"^https://{Regex.Escape(Setting(app, "WEBSITEACCOUNTURL"))}/appsso\\?commandtoken=[0-9a-f-]{{36}}" +
-            $"&logintoken={app.Scalar("SELECT LoginToken FROM zp_User")}&devicetoken={Setting(app, "DEVICETOKEN")}$", url);
+        Assert.Matches($"^https://{Regex.Escape(app.Setting("WEBSITEACCOUNTURL"))}/appsso\\?commandtoken=[0-9a-f-]{{36}}" +
+            $"&logintoken={app.Scalar("SELECT LoginToken FROM zp_User")}&devicetoken={app.Setting("DEVICETOKEN")}$", url);
 
         // The subscription starts on the account site; the running app hears of it by realtime data.
         await server.SetSubscriptionAsync("owner@example.com", true);
@@ -75,10 +72,9 @@ public class AccountTests
     {
         await using var server = await TestServer.StartAsync();
         await using var app = await AppSession.StartAsync(server);
-        var services = app.Host.Services;
-        var auto = services.GetRequiredService<IAuthenticateAutoLogin>();
-        var settings = services.GetRequiredService<ISettingsLoader>().LoadSettings();
-        UserModel User() => services.GetRequiredService<IRetrieveUser>().RetrieveUserData();
+        var auto = app.Service<IAuthenticateAutoLogin>();
+        var settings = app.Service<ISettingsLoader>().LoadSettings();
+        UserModel User() => app.Service<IRetrieveUser>().RetrieveUserData();
 
         Assert.Equal("LOGINFAIL", await auto.AuthenticateAsync(User(), "mybilling", settings));
         await LogInAsync(app, "owner@example.com", "owner-pass");
@@ -97,7 +93,7 @@ public class AccountTests
         await using var app = await AppSession.StartAsync(server);
 
         var output = await app.UntilAsync("ALERT Check for Updates", "click Menu_About", "click PelmerexWebsite", "click CheckForUpdatesButton");
-        Assert.Contains($"OPEN URL https://{Setting(app, "WEBSITEURL")}/\n", output);
+        Assert.Contains($"OPEN URL https://{app.Setting("WEBSITEURL")}/\n", output);
         Assert.Contains("ALERT Check for Updates: Pelmerex is up to date. [OK]", output);
     }
 }

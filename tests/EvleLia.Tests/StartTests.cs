@@ -16,7 +16,7 @@ public class StartTests
 
         Assert.Contains("PAGE MainPage", output);
         Assert.Contains("Guest User", output);
-        Assert.NotEqual(string.Empty, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'EULA'"));
+        Assert.NotEqual(string.Empty, app.Setting("EULA"));
 
         // The acceptance is kept: a restart goes straight to the main page.
         await app.DisposeAsync();
@@ -32,7 +32,7 @@ public class StartTests
 
         Assert.Contains("QUIT", await app.RunAsync("click DeclineButton"));
         await app.Host.Ended.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal(string.Empty, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'EULA'"));
+        Assert.Equal(string.Empty, app.Setting("EULA"));
     }
 
     [Fact]
@@ -43,15 +43,15 @@ public class StartTests
 
         // The licence is not accepted yet: the update page goes on to it.
         Assert.Contains("PAGE EULAPage", await app.UntilAsync("PAGE EULAPage"));
-        Assert.Equal(AppSession.VersionToken, app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
-        Assert.Equal("1.0.0", app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
+        Assert.Equal(AppSession.VersionToken, app.Setting("VERSIONTOKEN"));
+        Assert.Equal("1.0.0", app.Setting("VERSIONNO"));
         await app.DisposeAsync();
 
         // Accepted: on to the main page.
         await using var again = await AppSession.StartAsync(server, app.Home, true, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"), ("EULA", "accepted"));
         await again.UntilAsync("PAGE MainPage");
-        Assert.Equal(AppSession.VersionToken, again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONTOKEN'"));
-        Assert.Equal("1.0.0", again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'VERSIONNO'"));
+        Assert.Equal(AppSession.VersionToken, again.Setting("VERSIONTOKEN"));
+        Assert.Equal("1.0.0", again.Setting("VERSIONNO"));
     }
 
     [Fact]
@@ -64,7 +64,7 @@ public class StartTests
         Assert.Equal([1333d, 978d, 1333d, 978d, 1333d, 978d],
             [window.Width, window.Height, window.MinimumWidth, window.MinimumHeight, window.MaximumWidth, window.MaximumHeight]);
 
-        var token = (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'")!;
+        var token = app.Setting("DEVICETOKEN");
         Assert.True(Guid.TryParse(token, out _), token);
         var about = await app.RunAsync("click Menu_About", "show");
         Assert.Contains($"Label About_DeviceID: {token}\n", about);
@@ -72,7 +72,7 @@ public class StartTests
         await app.DisposeAsync();
 
         await using var again = await AppSession.StartAsync(server, app.Home);
-        Assert.Equal(token, again.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'"));
+        Assert.Equal(token, again.Setting("DEVICETOKEN"));
         Assert.Equal(1L, again.Scalar("SELECT COUNT(*) FROM zp_Settings WHERE SettingName = 'DEVICETOKEN'"));
     }
 }

@@ -1,7 +1,6 @@
 using System.Reflection;
 using EvleLia.Host;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace EvleLia.Tests;
 
@@ -117,6 +116,12 @@ static class TestData
     /// </summary>
     public static string Token(this AppSession app, string folder) =>
         (string)app.Scalar("SELECT ProjectUserToken FROM zp_Project WHERE ProjectFolder = $folder", ("$folder", folder))!;
+
+    /// <summary>
+    /// A row of zp_Settings.
+    /// </summary>
+    public static string Setting(this AppSession app, string name) =>
+        (string)app.Scalar("SELECT SettingValue FROM zp_Settings WHERE SettingName = $name", ("$name", name))!;
 
     /// <summary>
     /// A service the app registers.

@@ -1,6 +1,5 @@
 using LorraLix.Data;
 using LorraLix.Exceptions;
-using Microsoft.Extensions.DependencyInjection;
 using PelmerexLink.Product;
 using PelmerexLink.User;
 using static EvleLia.Tests.AccountTests;
@@ -19,8 +18,8 @@ public class UpdateTests
         await using var server = await TestServer.StartAsync();
         await using var newer = await TestServer.StartAsync(Newer);
         await using var app = await AppSession.StartAsync(server);
-        var checker = app.Host.Services.GetRequiredService<IUpdateChecker>();
-        var settings = app.Host.Services.GetRequiredService<ISettingsLoader>().LoadSettings();
+        var checker = app.Service<IUpdateChecker>();
+        var settings = app.Service<ISettingsLoader>().LoadSettings();
 
         Assert.False((await checker.CheckForUpdateAsync(settings)).UpdateRequired);
 
@@ -29,7 +28,7 @@ public class UpdateTests
         Assert.True(check.UpdateRequired);
         Assert.Equal(Newer, check.TargetUpdateToken);
         await Assert.ThrowsAsync<PelmerexOutOfDateException>(() =>
-            app.Host.Services.GetRequiredService<ILoginUser>().LogInAsync("owner@example.com", "owner-pass", settings));
+            app.Service<ILoginUser>().LogInAsync("owner@example.com", "owner-pass", settings));
     }
 
     [Fact]
