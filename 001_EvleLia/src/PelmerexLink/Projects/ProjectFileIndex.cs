@@ -18,7 +18,7 @@ public class ProjectFileIndex
     #region Fields
 
     private readonly IDataAccessor _dataAccessor;
-    private readonly string _excludeFilePath;
+    private readonly string _resourcesFolderPath;
 
     #endregion
 
@@ -27,7 +27,7 @@ public class ProjectFileIndex
     public ProjectFileIndex(IDataAccessor dataAccessor, Settings settings)
     {
         _dataAccessor = dataAccessor;
-        _excludeFilePath = Path.Combine(settings.ResourcesFolderPath, "Exclude_Unity.txt");
+        _resourcesFolderPath = settings.ResourcesFolderPath;
     }
 
     #endregion
@@ -109,12 +109,22 @@ public class ProjectFileIndex
     public static List<DataRow> Query(IDataAccessor dataAccessor, string sql, params (string Key, object? Value)[] parameters) =>
         dataAccessor.Rows(sql, parameters).ToList();
 
+    /// <summary>
+    /// The top-level folders a project of this type leaves out: for Unity, those Exclude_Unity.txt
+    /// (in the resources folder) names.
+    /// </summary>
+    public static HashSet<string> ExcludedFolders(ProjectTypes projectType, string resourcesFolderPath)
+    {
+        var excludeFilePath = Path.Combine(resourcesFolderPath, "Exclude_Unity.txt");
+        return projectType == ProjectTypes.UNITY && File.Exists(excludeFilePath)
+            ? File.ReadAllLines(excludeFilePath).Select(line => line.Trim()).Where(line => line != string.Empty).ToHashSet(StringComparer.OrdinalIgnoreCase)
+            : [];
+    }
+
     private IEnumerable<FileInfo> EnumerateFiles(ProjectModel project)
     {
         var root = new DirectoryInfo(project.ProjectFolder);
-        var excluded = project.ProjectType == ProjectTypes.UNITY && File.Exists(_excludeFilePath)
-            ? File.ReadAllLines(_excludeFilePath).Select(line => line.Trim()).Where(line => line != string.Empty).ToHashSet(StringComparer.OrdinalIgnoreCase)
-            : [];
+        var excluded = ExcludedFolders(project.ProjectType, _resourcesFolderPath);
         var recurse = new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true };
         return root.EnumerateFiles("*", new EnumerationOptions { IgnoreInaccessible = true })
             .Concat(root.EnumerateDirectories("*", new EnumerationOptions { IgnoreInaccessible = true })

@@ -41,12 +41,7 @@ public class ProjectGetSizeLocal : IProjectGetSizeLocal
         }
 
         var root = new DirectoryInfo(project.Text("ProjectFolder"));
-        HashSet<string> excluded = new(StringComparer.OrdinalIgnoreCase);
-        string excludeFile = Path.Combine(_settingsLoader.LoadSettings().ResourcesFolderPath, "Exclude_Unity.txt");
-        if ((ProjectTypes)project.Number("ProjectType") == ProjectTypes.UNITY && File.Exists(excludeFile))
-        {
-            excluded.UnionWith(File.ReadAllLines(excludeFile).Select(line => line.Trim()).Where(line => line != string.Empty));
-        }
+        var excluded = ProjectFileIndex.ExcludedFolders((ProjectTypes)project.Number("ProjectType"), _settingsLoader.LoadSettings().ResourcesFolderPath);
 
         EnumerationOptions options = new() { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 };
         foreach (var info in root.EnumerateFileSystemInfos("*", new EnumerationOptions { IgnoreInaccessible = true, AttributesToSkip = 0 }))
