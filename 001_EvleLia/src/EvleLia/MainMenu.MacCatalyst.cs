@@ -207,6 +207,7 @@ public partial class MainPage
         catch (Exception ex)
         {
             await DisplayAlert("TODO: ERROR OnViewButtonClicked", ex.Message + Environment.NewLine + ex.StackTrace, "OK");
+            ((ZPFolderButton)sender!).IsEnabled = true;
         }
     }
     private async void OnManageProjectButtonClickedAsync(object? sender, EventArgs e)
@@ -396,10 +397,17 @@ public partial class MainPage
         }
         catch (PelmerexOutOfDateException)
         {
-            // App is out of date need to check if there is an update
-            var updateChecker = ServiceProvider.GetService<IUpdateChecker>();
-            var checkForUpdateResult = await updateChecker.CheckForUpdateAsync(_settings);
-            await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_Delete_Title"), _uiLanguage.GetDisplayText("ManageProjectSummary_Disconnect_ERROR_PELMEREXOUTOFDATE"), checkForUpdateResult.TargetUpdateToken);
+            // App is out of date need to check if there is an update; a failed check is shown
+            try
+            {
+                var updateChecker = ServiceProvider.GetService<IUpdateChecker>();
+                var checkForUpdateResult = await updateChecker.CheckForUpdateAsync(_settings);
+                await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_Delete_Title"), _uiLanguage.GetDisplayText("ManageProjectSummary_Disconnect_ERROR_PELMEREXOUTOFDATE"), checkForUpdateResult.TargetUpdateToken);
+            }
+            catch
+            {
+                await DisplayAlert(_uiLanguage.GetDisplayText("Main_Delete_Title"), _uiLanguage.GetDisplayText("ManageProjectSummary_Disconnect_DefaultError"), "OK");
+            }
         }
         catch (Exception ex)
         {

@@ -657,7 +657,7 @@ namespace EvleLia
 
                                     project.UploadAmount = totalFileSize;
 
-                                    foundUpDown = this.AddUpdloadDownloadAvailable(project);
+                                    foundUpDown = MainThread.InvokeOnMainThreadAsync(() => this.AddUpdloadDownloadAvailable(project)).GetAwaiter().GetResult();
                                 }
                                 else if (foundUpDown.UploadData.TransferAmount == 0
                                    && foundUpDown.DownloadData.TransferAmount == 0
@@ -665,9 +665,9 @@ namespace EvleLia
                                    && foundUpDown.DownloadData.Amount == 0)
                                 {
                                     // An entry is dropped only when nothing is pending in either
-                                    // direction and the scan found no bytes. This runs off the UI
-                                    // thread.
-                                    UploadDownloadAvailable.Remove(foundUpDown);
+                                    // direction and the scan found no bytes. The list is changed
+                                    // on the UI thread.
+                                    MainThread.InvokeOnMainThreadAsync(() => UploadDownloadAvailable.Remove(foundUpDown));
 
                                     continue;
                                 }

@@ -80,7 +80,7 @@ public partial class MainPage
                                 if (uploadAmount <= 0 && downloadAmount <= 0)
                                     continue;
 
-                                currUpdown = AddUpdloadDownloadAvailable(currProject);
+                                currUpdown = MainThread.InvokeOnMainThreadAsync(() => AddUpdloadDownloadAvailable(currProject)).GetAwaiter().GetResult();
                             }
                             else if (uploadAmount <= 0 && downloadAmount <= 0 && currUpdown.UploadData.TransferAmount == 0 && currUpdown.DownloadData.TransferAmount == 0)
                             {
@@ -91,7 +91,7 @@ public partial class MainPage
                                 if ((uploadAmount == 0 && currUpdown.DownloadData.Amount == 0) ||
                                     (downloadAmount == 0 && currUpdown.UploadData.Amount == 0 && !currUpdown.CriticalError))
                                 {
-                                    UploadDownloadAvailable.Remove(currUpdown);
+                                    MainThread.InvokeOnMainThreadAsync(() => UploadDownloadAvailable.Remove(currUpdown));
                                     continue;
                                 }
                             }

@@ -594,15 +594,25 @@ public partial class MainPage : ContentPage
         catch (PelmerexOutOfDateException)
         {
             // An out-of-date client is steered to the update prompt with the target update token
-            // instead of showing an error.
-            var check = ServiceProvider.GetService<IUpdateChecker>();
+            // instead of showing an error; only a failed update check is shown.
+            try
+            {
+                var check = ServiceProvider.GetService<IUpdateChecker>();
 
-            var result = await check.CheckForUpdateAsync(_settings);
+                var result = await check.CheckForUpdateAsync(_settings);
 
-            await AskUserForUpdateAsync(
-                _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
-                _uiLanguage.GetDisplayText("ShareFolder_Share_ERROR_PELMEREXOUTOFDATE"), 
-                result.TargetUpdateToken);
+                await AskUserForUpdateAsync(
+                    _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
+                    _uiLanguage.GetDisplayText("ShareFolder_Share_ERROR_PELMEREXOUTOFDATE"), 
+                    result.TargetUpdateToken);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(
+                    _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
+                    _uiLanguage.GetDisplayText(ex, ExceptionType.PROGRAM, "ShareFolder_Register"),
+                    "OK");
+            }
 
         }
         catch (Exception ex)

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using PelmerexLink.Language;
 using PelmerexLink.Models;
 using PelmerexProcessor;
 using LorraLix.Models;
@@ -43,6 +44,16 @@ namespace EvleLia
                 // Logging is wrapped separately so a logging failure cannot escape this async
                 // method.
                 try { _logger?.Log("Error AskUserForUpdate. " + ex.Message); } catch { }
+
+                // The normal screen comes back and the user is told why the update did not go on.
+                HeaderContent.IsVisible = true;
+                LogInOut.IsVisible = true;
+                MainMenuList.IsVisible = true;
+                ProgressBarContent.IsVisible = true;
+                ProgressBarSeparator.IsVisible = true;
+                Content_PrepareUpdate.IsVisible = false;
+                await LoadMenuItemAsync(_selectedMenuObject?.StyleId ?? "Menu_UploadsAndDownloads");
+                await DisplayAlert(title, _uiLanguage.GetDisplayText(ex, ExceptionType.HTTP, "AboutUs_Update"), "OK");
             }
         }
     }

@@ -61,6 +61,7 @@ namespace EvleLia
             catch (Exception ex)
             {
                 await DisplayAlert("TODO: ERROR OnTopLoginButtonClicked", ex.Message + System.Environment.NewLine + ex.StackTrace, "OK");
+                ((Button)sender).IsEnabled = true;
             }
         }
 
@@ -129,20 +130,20 @@ namespace EvleLia
 
                     if (transferStatus.ProjectUserToken == string.Empty)
                     {
-                        if (_runningTransfer != null)
+                        if (_runningTransfer is { } runningTransfer)
                         {
-                            var lastErrorCheck = ServiceProvider.GetService<IProjectCheckLastTransferCriticalLocal>()!.LastTransferCriticalData(_runningTransfer.ProjectUserToken);
+                            var lastErrorCheck = ServiceProvider.GetService<IProjectCheckLastTransferCriticalLocal>()!.LastTransferCriticalData(runningTransfer.ProjectUserToken);
                             if (lastErrorCheck.IsCritical == true)
                             {
-                                var projectDisplay = ProjectData.FirstOrDefault(item => item.ProjectUserToken == _runningTransfer.ProjectUserToken);
+                                var projectDisplay = ProjectData.FirstOrDefault(item => item.ProjectUserToken == runningTransfer.ProjectUserToken);
                                 if (projectDisplay != null)
                                 {
                                     projectDisplay.LastTransferCriticalError = true;
                                 }
-                                _runningTransfer.UploadData.SetCriticalErrorStatus(true);
-                                _runningTransfer.DownloadData.SetCriticalErrorStatus(true);
-                                _runningTransfer.CriticalError = true;
-                                SetAllUploadDownloadStyles();
+                                runningTransfer.UploadData.SetCriticalErrorStatus(true);
+                                runningTransfer.DownloadData.SetCriticalErrorStatus(true);
+                                runningTransfer.CriticalError = true;
+                                MainThread.InvokeOnMainThreadAsync(() => { SetAllUploadDownloadStyles(); });
                                 MainThread.InvokeOnMainThreadAsync(() =>
                                 {
                                     SetTransferProgressDisplay(DefaultProgressDisplay);
@@ -176,9 +177,9 @@ namespace EvleLia
                             }
                         }
 
-                        if (!startingTransfer && _runningTransfer!= null && _runningTransfer.CriticalError != transferStatus.IsCriticalError)
+                        if (!startingTransfer && _runningTransfer is { } runningTransfer && runningTransfer.CriticalError != transferStatus.IsCriticalError)
                         {
-                            _runningTransfer.SetCriticalErrorStatus(transferStatus.IsCriticalError);
+                            runningTransfer.SetCriticalErrorStatus(transferStatus.IsCriticalError);
                             MainThread.InvokeOnMainThreadAsync(() => { SetAllUploadDownloadStyles(); });
                         }
 
@@ -206,17 +207,18 @@ namespace EvleLia
 
         private void SendTransferCompleteNotification()
         {
-            if (_runningTransfer == null || _runningTransfer.CriticalError)
+            var runningTransfer = _runningTransfer;
+            if (runningTransfer == null || runningTransfer.CriticalError)
             {
                 return;
             }
 
-            if (_runningTransfer.UploadData.TransferAmount > 0)
+            if (runningTransfer.UploadData.TransferAmount > 0)
             {
                 var firstUpload = false;
                 if (!_userDetails.FirstUploadComplete)
                 {
-                    var project = ProjectData.FirstOrDefault(item => item.ProjectUserToken == _runningTransfer.ProjectUserToken);
+                    var project = ProjectData.FirstOrDefault(item => item.ProjectUserToken == runningTransfer.ProjectUserToken);
                     if (project != null && project.Owner == true)
                     {
                         firstUpload = true;
@@ -236,7 +238,7 @@ namespace EvleLia
                 {
                     ServiceProvider.GetService<INotificationService>()?.ShowNotification(
                         "Pelmerex", 
-                        $"Upload for {_runningTransfer.DisplayName} completed."
+                        $"Upload for {runningTransfer.DisplayName} completed."
                     );
                 }
             }
@@ -244,7 +246,7 @@ namespace EvleLia
             {
                 ServiceProvider.GetService<INotificationService>()?.ShowNotification(
                     "Pelmerex",
-                    $"Download for {_runningTransfer.DisplayName} completed."
+                    $"Download for {runningTransfer.DisplayName} completed."
                 );
             }
         }
@@ -374,6 +376,7 @@ namespace EvleLia
             using var client = new HttpClient();
             var downloadUrl = $"{downloadBaseUrl}/{sourceType}/Pelmerex{outputFileType}";
             var response = await client.GetAsync(downloadUrl);
+            response.EnsureSuccessStatusCode();
             await using var outputStream = new FileStream(Path.Combine(installerFolder, "Pelmerex" + outputFileType), FileMode.Create);
             await response.Content.CopyToAsync(outputStream);
         }
@@ -538,8 +541,15 @@ namespace EvleLia
             }
             catch (PelmerexOutOfDateException)
             {
-                var updateCheckResult = await ServiceProvider.GetService<IUpdateChecker>()!.CheckForUpdateAsync(_settings);
-                await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_SyncUp_Title"), _uiLanguage.GetDisplayText("Main_SyncUp_ERROR_PELMEREXOUTOFDATE"), updateCheckResult.TargetUpdateToken);
+                try
+                {
+                    var updateCheckResult = await ServiceProvider.GetService<IUpdateChecker>()!.CheckForUpdateAsync(_settings);
+                    await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_SyncUp_Title"), _uiLanguage.GetDisplayText("Main_SyncUp_ERROR_PELMEREXOUTOFDATE"), updateCheckResult.TargetUpdateToken);
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncUp_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.None, "Main_SyncUp"), "OK");
+                }
                 ToggleAllUploadDownloadButtons(true);
             }
             catch (Exception ex)
@@ -597,8 +607,15 @@ namespace EvleLia
             }
             catch (PelmerexOutOfDateException)
             {
-                var updateCheckResult = await ServiceProvider.GetService<IUpdateChecker>()!.CheckForUpdateAsync(_settings);
-                await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_SyncDown_Title"), _uiLanguage.GetDisplayText("Main_SyncDown_ERROR_PELMEREXOUTOFDATE"), updateCheckResult.TargetUpdateToken);
+                try
+                {
+                    var updateCheckResult = await ServiceProvider.GetService<IUpdateChecker>()!.CheckForUpdateAsync(_settings);
+                    await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_SyncDown_Title"), _uiLanguage.GetDisplayText("Main_SyncDown_ERROR_PELMEREXOUTOFDATE"), updateCheckResult.TargetUpdateToken);
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncDown_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.None, "Main_SyncDown"), "OK");
+                }
                 ToggleAllUploadDownloadButtons(true);
             }
             catch (Exception ex)

@@ -138,8 +138,8 @@ public partial class MainPage : ContentPage
     
 #region Project Data Properties
 
-    public ObservableCollection<ProjectModel> ProjectData { get; set; } =
-        new ObservableCollection<ProjectModel>();
+    public ObservableCollectionExtended<ProjectModel> ProjectData { get; set; } =
+        new ObservableCollectionExtended<ProjectModel>();
 
 #endregion
 
@@ -670,14 +670,23 @@ public partial class MainPage : ContentPage
         catch (PelmerexOutOfDateException)
         {
             // When registration reports the app is out of date, the update check is run again here
-            // only to get the target update token for the prompt.
-            IUpdateChecker updateChecker = ServiceProvider.GetService<IUpdateChecker>();
-            UpdateCheckResult updateCheck = await updateChecker.CheckForUpdateAsync(_settings);
+            // only to get the target update token for the prompt. A failed check is shown.
+            try
+            {
+                IUpdateChecker updateChecker = ServiceProvider.GetService<IUpdateChecker>();
+                UpdateCheckResult updateCheck = await updateChecker.CheckForUpdateAsync(_settings);
 
-            await AskUserForUpdateAsync(
-                _uiLanguage.GetDisplayText("Attach_Attach_Title"),
-                _uiLanguage.GetDisplayText("Main_Register_ERROR_PELMEREXOUTOFDATE"),
-                updateCheck.TargetUpdateToken);
+                await AskUserForUpdateAsync(
+                    _uiLanguage.GetDisplayText("Attach_Attach_Title"),
+                    _uiLanguage.GetDisplayText("Main_Register_ERROR_PELMEREXOUTOFDATE"),
+                    updateCheck.TargetUpdateToken);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(_uiLanguage.GetDisplayText("Attach_Attach_Title"),
+                    _uiLanguage.GetDisplayText(ex, ExceptionType.HTTP, "Main_Register"),
+                    "OK");
+            }
         }
         catch (Exception ex)
         {
@@ -830,13 +839,22 @@ public partial class MainPage : ContentPage
         catch (PelmerexOutOfDateException)
         {
             // As with attaching, the update check is repeated only to get the token for the update
-            // prompt.
-            IUpdateChecker updateChecker = ServiceProvider.GetService<IUpdateChecker>();
-            UpdateCheckResult updateCheck = await updateChecker.CheckForUpdateAsync(_settings);
+            // prompt, and a failed check is shown.
+            try
+            {
+                IUpdateChecker updateChecker = ServiceProvider.GetService<IUpdateChecker>();
+                UpdateCheckResult updateCheck = await updateChecker.CheckForUpdateAsync(_settings);
 
-            await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_Button_Login"),
-                _uiLanguage.GetDisplayText("Login_Login_ERROR_PELMEREXOUTOFDATE"),
-                updateCheck.TargetUpdateToken);
+                await AskUserForUpdateAsync(_uiLanguage.GetDisplayText("Main_Button_Login"),
+                    _uiLanguage.GetDisplayText("Login_Login_ERROR_PELMEREXOUTOFDATE"),
+                    updateCheck.TargetUpdateToken);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(_uiLanguage.GetDisplayText("Main_Button_Login"),
+                    _uiLanguage.GetDisplayText(ex, ExceptionType.HTTP, "Login_Login"),
+                    "OK");
+            }
         }
         catch (Exception ex)
         {

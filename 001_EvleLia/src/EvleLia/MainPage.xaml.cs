@@ -257,11 +257,12 @@ public partial class MainPage : ContentPage
     {
         try
         {
-            // Unlike hover, exit takes no account of the pressed arrow and always applies the
-            // unselected style to an enabled button.
+            // As with hover, the arrow recorded as pressed keeps its pressed style; any other
+            // enabled arrow takes the unselected style.
             if (sender is not Button button || !button.IsEnabled)
                 return;
-            if (Resources.TryGetValue("ZPArrowButtonUnselected", out var resource) && resource is Style style)
+            var styleKey = button == _pressedArrowObject ? "ZPArrowButtonPressed" : "ZPArrowButtonUnselected";
+            if (Resources.TryGetValue(styleKey, out var resource) && resource is Style style)
                 button.Style = style;
         }
         catch (Exception ex)
