@@ -1,4 +1,6 @@
 using LorraLix.Data;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using LorraLix.Exceptions;
 using PelmerexLink.Product;
 using PelmerexLink.User;
@@ -32,7 +34,7 @@ public class UpdateTests
     }
 
     [Fact]
-    public async Task UpdatePromptOnStartAndFromAboutCanBeDeclined()
+    public async Task UpdatePromptOnStartAndFromAboutCanBeDeclinedAndAFailedDownloadIsShown()
     {
         var home = Directory.CreateTempSubdirectory("pelmerex-home").FullName;
         var update = Path.Combine(home, "Documents", "Pelmerex", "PelmerexTemp", "Update");
@@ -53,6 +55,32 @@ public class UpdateTests
         Assert.Contains("Button CheckForUpdatesButton: Check for Updates\n", output);
         Assert.False(app.Host.Ended.IsCompleted);
         Assert.False(Directory.Exists(update));
+
+        // Accepted while the server is gone: the download fails, is shown, and the app goes on.
+        await app.UntilAsync(StartPrompt, "click CheckForUpdatesButton");
+        await server.DisposeAsync();
+        await app.UntilAsync("ALERT Check for Updates: The Pelmerex server could not be reached.", "answer yes");
+        output = await app.RunAsync("show");
+        Assert.Contains("Button CheckForUpdatesButton: Check for Updates\n", output);
+        Assert.DoesNotContain("Preparing update", output);
+        Assert.False(app.Host.Ended.IsCompleted);
+    }
+
+    [Fact]
+    public async Task OutOfDateAnswerWhoseUpdateCheckFailsIsShown()
+    {
+        // Every call is refused as out of date, and the update check is unavailable.
+        await using var server = WebApplication.Create(["--urls", "http://127.0.0.1:0"]);
+        server.Run(context => (context.Request.Path == "/api/update" ? Results.StatusCode(503) : Results.BadRequest(new { error = "OUTOFDATE" })).ExecuteAsync(context));
+        await server.StartAsync();
+        await using var app = await AppSession.StartAsync(null, settings: ("STATUSENDPOINT", server.Urls.First() + "/PelmerexStatus/PelmerexStatus.asmx"));
+
+        await LogInAsync(app, "owner@example.com", "owner-pass", "ALERT Log In: The Pelmerex server could not be reached. HTTP 503 [OK]");
+        Assert.Contains("Button LoginButton: Log In\n", await app.RunAsync("show"));
+
+        var output = await app.UntilAsync("ALERT", "click Menu_AttachProject", "type AccessToken token", "pick " + TestData.Folder("Beta"), "click AttachProjectButton");
+        Assert.Contains("ALERT Attach Folder: The Pelmerex server could not be reached. HTTP 503 [OK]", output);
+        Assert.Contains("Button AttachProjectButton: Attach Folder\n", await app.RunAsync("show"));
     }
 
     [Fact]
