@@ -1,7 +1,7 @@
 using LorraLix.Data;
+using LorraLix.Exceptions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using LorraLix.Exceptions;
 using PelmerexLink.Product;
 using PelmerexLink.User;
 using static EvleLia.Tests.AccountTests;
