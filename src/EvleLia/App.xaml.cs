@@ -46,7 +46,7 @@ public partial class App : Application
         var appShell = new AppShell();
 
         // The GoToAsync calls are not awaited, so navigation starts before the window exists.
-        if (settings.VersionToken != "E517ABE6-51E2-4E63-ACE1-65DCBAA59024")
+        if (settings.VersionToken != UpdatePage.AppVersionToken)
             appShell.GoToAsync("//UpdatePage");
         else if (settings.EULA == string.Empty)
             appShell.GoToAsync("//EULAPage");
@@ -80,68 +80,48 @@ public partial class App : Application
         /// </summary>
         public static void SetLocalData()
         {
-            var pelmerexTempFolderPath = string.Empty;
-            var pelmerexDBFolderPath = string.Empty;
-            var resourcesPath = string.Empty;
-            var excludeFilePath = string.Empty;
-            var eulaHtmlPath = string.Empty;
-            var pelmerexDBFilePath = string.Empty;
             var pelmerexDBResourceFileName = "PelmerexData.db";
 
 
             var myDocumentsFolderPath = Environment
                 .GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
 
-            var pelmerexFolderPath = Path.Combine(
-                myDocumentsFolderPath,
-                "Pelmerex");
-            
-            resourcesPath = Path.Combine(
+            var resourcesPath = Path.Combine(
                 myDocumentsFolderPath,
                 "Pelmerex", "Resources");
             
-            pelmerexTempFolderPath = Path.Combine(
+            var pelmerexTempFolderPath = Path.Combine(
                 myDocumentsFolderPath,
                 "Pelmerex",
                "PelmerexTemp");
             
-            pelmerexDBFolderPath = Path.Combine(
+            var pelmerexDBFolderPath = Path.Combine(
                 myDocumentsFolderPath,
                 "Pelmerex",
                 "PelmerexDB");
 
             
-            var contentPath = Path.Combine(
-                Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
-                "Library/Services/EvleLialication.workflow", 
-                "Contents");
-
-            
-            var quickLookFolderPath = Path.Combine(
-                contentPath,
-                "QuickLook");
-            
-            pelmerexDBFilePath = Path.Combine(
+            var pelmerexDBFilePath = Path.Combine(
                 pelmerexDBFolderPath, 
                 pelmerexDBResourceFileName);
             
             // The Resources folder must exist before its files are opened for writing.
             Directory.CreateDirectory(resourcesPath);
             
-            excludeFilePath = Path.Combine(resourcesPath,
+            var excludeFilePath = Path.Combine(resourcesPath,
                 "Exclude_Unity.txt");
             
             if (!File.Exists(excludeFilePath))
             {
-                SetLocalDirectory("Exclude_Unity.txt", excludeFilePath);
+                CopyPackageFile("Exclude_Unity.txt", excludeFilePath);
             }
 
-            eulaHtmlPath = Path.Combine(resourcesPath,
+            var eulaHtmlPath = Path.Combine(resourcesPath,
                 "eula.html");
             
             if (!File.Exists(eulaHtmlPath))
             {
-                SetLocalDirectory("eula.html", eulaHtmlPath);
+                CopyPackageFile("eula.html", eulaHtmlPath);
             }
 
             Directory.CreateDirectory(pelmerexTempFolderPath);
@@ -151,7 +131,7 @@ public partial class App : Application
             
             if (!File.Exists(pelmerexDBFilePath))
             {
-                SetLocalDirectory(pelmerexDBResourceFileName, pelmerexDBFilePath);
+                CopyPackageFile(pelmerexDBResourceFileName, pelmerexDBFilePath);
             }
         }
         
@@ -159,7 +139,7 @@ public partial class App : Application
         /// Copies a packaged app file to a device path in 1024-byte chunks, blocking until the
         /// async package open finishes.
         /// </summary>
-        public static void SetLocalDirectory(string resourceFileName, string deviceFile)
+        public static void CopyPackageFile(string resourceFileName, string deviceFile)
         {
             // OpenWrite keeps longer existing content beyond the written length; callers only call
             // this for files that don't exist.
@@ -168,15 +148,12 @@ public partial class App : Application
             using var writer = new BinaryWriter(output);
             using var reader = new BinaryReader(stream);
             
-            var currentToWrite = 0;
             var bytesToRead = 1024;
-            var content = new byte[bytesToRead];
+            byte[] content;
             
             // ReadBytes returns an empty array at end of stream, which ends the loop.
             while ((content = reader.ReadBytes(bytesToRead)).Length > 0)
             {
-                currentToWrite = content.Length;
-
                 writer.Write(content);
             }
         }
