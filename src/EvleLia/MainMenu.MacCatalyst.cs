@@ -343,15 +343,15 @@ public partial class MainPage
     {
         try
         {
-            if (sender is not Button manageBtn)
+            if (sender is not Button backButton)
                 return;
-            manageBtn.IsEnabled = false;
+            backButton.IsEnabled = false;
             // Get the theme set the main style
             if (Resources.TryGetValue("ZPBackButtonUnselected", out var _theme))
                 if (_theme is Style _baseStyle)
-                    manageBtn.Style = _baseStyle;
+                    backButton.Style = _baseStyle;
             SetupManageProjects(false);
-            manageBtn.IsEnabled = true;
+            backButton.IsEnabled = true;
         }
         catch (Exception ex)
         {

@@ -319,7 +319,7 @@ namespace EvleLia
             {
                 IFolderPicker folderPicker = this.ServiceProvider.GetService<IFolderPicker>();
                 IProjectCheckFolderInUseLocal checkFolderInUseLocal = ServiceProvider.GetService<IProjectCheckFolderInUseLocal>();
-                string folderPath = string.Empty;
+                string folderPath;
 
                 // The user is asked again until the chosen folder is neither in use nor has a path
                 // segment ending in a space. Cancelling the picker ends registration without a
@@ -389,7 +389,7 @@ namespace EvleLia
 
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    this.AddUpdloadDownloadAvailable(currentProject);
+                    this.AddUploadDownloadAvailable(currentProject);
 
                     //go to uploads and downloads
                     await LoadMenuItemAsync("Menu_UploadsAndDownloads");
@@ -498,7 +498,7 @@ namespace EvleLia
 
                         // The token must parse as a GUID, but the original string is passed on,
                         // keeping its original case and format.
-                        if (!Guid.TryParse(accessTokenValue, out Guid accessToken))
+                        if (!Guid.TryParse(accessTokenValue, out _))
                         {
                             return;
                         }
@@ -533,7 +533,7 @@ namespace EvleLia
                             return;
                         }
 
-                        if (!Guid.TryParse(openFolderUserToken, out Guid openFolderToken))
+                        if (!Guid.TryParse(openFolderUserToken, out _))
                         {
                             return;
                         }
@@ -584,7 +584,7 @@ namespace EvleLia
 
                 // This is also stored as the initial menu, so the share page is still opened if
                 // the page loads after this link arrives.
-                _intialMenuToLoad = "Menu_ShareProject";
+                _initialMenuToLoad = "Menu_ShareProject";
 
                 await LoadMenuItemAsync("Menu_ShareProject");
             }
@@ -607,9 +607,7 @@ namespace EvleLia
                 while (_doProcess)
                 {
                     List<FullCheckEventArgs> fullCheckEventCache = new List<FullCheckEventArgs>();
-                    var fullCheckEvents = _fullCheckEventQueue;
-
-                    while (fullCheckEvents.TryDequeue(out FullCheckEventArgs currEvent))
+                    while (_fullCheckEventQueue.TryDequeue(out FullCheckEventArgs currEvent))
                     {
                         if (currEvent != null)
                         {
@@ -657,7 +655,7 @@ namespace EvleLia
 
                                     project.UploadAmount = totalFileSize;
 
-                                    foundUpDown = MainThread.InvokeOnMainThreadAsync(() => this.AddUpdloadDownloadAvailable(project)).GetAwaiter().GetResult();
+                                    foundUpDown = MainThread.InvokeOnMainThreadAsync(() => this.AddUploadDownloadAvailable(project)).GetAwaiter().GetResult();
                                 }
                                 else if (foundUpDown.UploadData.TransferAmount == 0
                                    && foundUpDown.DownloadData.TransferAmount == 0
@@ -697,8 +695,8 @@ namespace EvleLia
                     }
 
                     // The loop waits ProcessingSleepSteps times, each for ProcessingSleepSteps
-                    // milliseconds, checking _doProcess between waits. With a value of 50 that is
-                    // about 2.5 seconds per pass, but stopping takes at most about 50 ms.
+                    // milliseconds, checking _doProcess between waits. With the value 10 that is
+                    // about 0.1 seconds per pass, and stopping takes at most about 10 ms.
                     for (int count = 0; count < ProcessingSleepSteps; count++)
                     {
                         Thread.Sleep(ProcessingSleepSteps);
@@ -723,8 +721,7 @@ namespace EvleLia
                 while (_doProcess)
                 {
                     List<ProjectUserEventArgs> projectUserEventCache = new List<ProjectUserEventArgs>();
-                    var projectUserEvents = _projectUserEventQueue;
-                    while (projectUserEvents.TryDequeue(out ProjectUserEventArgs currEvent))
+                    while (_projectUserEventQueue.TryDequeue(out ProjectUserEventArgs currEvent))
                     {
                         if (currEvent != null)
                         {
@@ -821,8 +818,7 @@ namespace EvleLia
                 while (_doProcess)
                 {
                     List<RealtimeDataEventArgs> realtimeEventCache = new List<RealtimeDataEventArgs>();
-                    var realtimeEvents = _realtimeEventQueue;
-                    while (realtimeEvents.TryDequeue(out RealtimeDataEventArgs currEvent))
+                    while (_realtimeEventQueue.TryDequeue(out RealtimeDataEventArgs currEvent))
                     {
                         if (currEvent != null)
                         {
@@ -894,9 +890,7 @@ namespace EvleLia
                 while (_doProcess)
                 {
                     List<FileTransferStatusArgs> transferEventCache = new List<FileTransferStatusArgs>();
-                    var transferEvents = _transferEventQueue;
-
-                    while (transferEvents.TryDequeue(out FileTransferStatusArgs currEvent))
+                    while (_transferEventQueue.TryDequeue(out FileTransferStatusArgs currEvent))
                     {
                         if (currEvent != null)
                         {

@@ -416,7 +416,7 @@ namespace EvleLia
             }
         }
 
-        private UploadDownloadModel? AddUpdloadDownloadAvailable(ProjectModel data)
+        private UploadDownloadModel? AddUploadDownloadAvailable(ProjectModel data)
         {
             try
             {
@@ -442,27 +442,27 @@ namespace EvleLia
 
         private async void OnUpDownSummaryButtonClickedAsync(object sender, EventArgs e)
         {
-            if (sender is not ZPProjectImageButton manageButton)
+            if (sender is not ZPProjectImageButton summaryButton)
             {
                 return;
             }
 
             try
             {
-                manageButton.IsEnabled = false;
-                var selectedProject = ProjectData.Where(project => project.ProjectUserToken == manageButton.ProjectUserToken).FirstOrDefault();
+                summaryButton.IsEnabled = false;
+                var selectedProject = ProjectData.Where(project => project.ProjectUserToken == summaryButton.ProjectUserToken).FirstOrDefault();
                 if (selectedProject != null)
                 {
                     SetupUploadsAndDownloadsSummaryAsync(selectedProject);
                 }
-                manageButton.IsEnabled = true;
+                summaryButton.IsEnabled = true;
             }
             catch (Exception ex)
             {
                 await DisplayAlert("TODO: ERROR OnManageProjectButtonClicked", ex.Message + System.Environment.NewLine + ex.StackTrace, "OK");
             }
 
-            manageButton.IsEnabled = true;
+            summaryButton.IsEnabled = true;
         }
 
         private async void OnUploadButtonClickedAsync(object sender, EventArgs e)

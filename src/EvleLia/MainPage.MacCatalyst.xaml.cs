@@ -146,7 +146,7 @@ public partial class MainPage : ContentPage
 #region Project Summary Properties
 
     private bool _doProcess = true;
-    private string _intialMenuToLoad = "Menu_UploadsAndDownloads";
+    private string _initialMenuToLoad = "Menu_UploadsAndDownloads";
 
     public ObservableCollection<ProjectUserUsageModel> ProjectSummaryUserUsage { get; set; } =
         new ObservableCollection<ProjectUserUsageModel>();
@@ -250,10 +250,10 @@ public partial class MainPage : ContentPage
         // uploads and downloads.
         if (ProjectData.Count == 0)
         {
-            _intialMenuToLoad = "Menu_ShareProject";
+            _initialMenuToLoad = "Menu_ShareProject";
         }
 
-        // This runs after _intialMenuToLoad is settled, because RefreshAllPagesAsync reads that
+        // This runs after _initialMenuToLoad is settled, because RefreshAllPagesAsync reads that
         // field when it loads the first menu.
         Task.Run(RefreshAllPagesAsync);
 
@@ -316,13 +316,13 @@ public partial class MainPage : ContentPage
     {
         try
         {
-            var projectList = ServiceProvider.GetService<IProjectListRetrieveLocal>();
-            if (projectList == null)
+            var projectListRetrieve = ServiceProvider.GetService<IProjectListRetrieveLocal>();
+            if (projectListRetrieve == null)
             {
                 return;
             }
 
-            var projects = projectList.GetProjects();
+            var projects = projectListRetrieve.GetProjects();
             foreach (var projectItem in projects)
             {
                 ProjectData.Add(projectItem);
@@ -333,7 +333,7 @@ public partial class MainPage : ContentPage
                     (projectItem.DownloadAmount > 0) ||
                     (projectItem.LastTransferCriticalError))
                 {
-                    AddUpdloadDownloadAvailable(projectItem);
+                    AddUploadDownloadAvailable(projectItem);
                 }
             }
         }
@@ -384,7 +384,7 @@ public partial class MainPage : ContentPage
 
                 // This has to come after the loop, otherwise the loop would hide the panel the
                 // initial menu just made visible.
-                await LoadMenuItemAsync(_intialMenuToLoad, null);
+                await LoadMenuItemAsync(_initialMenuToLoad, null);
             });
         }
         catch (Exception ex)

@@ -126,14 +126,7 @@ public partial class MainPage : ContentPage
                 return null;
             }
 
-            var gridRow = uniqueIDLabel.Parent as Grid;
-
-            if (gridRow != null)
-            {
-                return gridRow;
-            }
-
-            return null;
+            return uniqueIDLabel.Parent as Grid;
         }
         catch
         {
@@ -165,13 +158,12 @@ public partial class MainPage : ContentPage
         }
     }
 
-    private void ToggleLockedControls(bool isLocked)
+    private void ToggleLockedControls(bool isEnabled)
     {
         try
         {
-            // Both transfer-type buttons take the argument directly, so true enables them.
-            TransferTypeFileBtn.IsEnabled = isLocked;
-            TransferTypeUnityBtn.IsEnabled = isLocked;
+            TransferTypeFileBtn.IsEnabled = isEnabled;
+            TransferTypeUnityBtn.IsEnabled = isEnabled;
         }
         catch
         {
@@ -225,14 +217,14 @@ public partial class MainPage : ContentPage
                 // trailing row. That row must then not be deletable.
                 if (ShareUsers[ShareUsers.Count - 2].UniqueID == rowUniqueID)
                 {
-                    var stopEditing = RetrieveShareUserGridFromUniqueID(ShareUsers[ShareUsers.Count - 1].UniqueID);
+                    var lastRowGrid = RetrieveShareUserGridFromUniqueID(ShareUsers[ShareUsers.Count - 1].UniqueID);
 
-                    if (stopEditing == null)
+                    if (lastRowGrid == null)
                     {
                         return;
                     }
 
-                    var emailUser = (Entry)stopEditing.FindByName("UserEmail");
+                    var emailUser = (Entry)lastRowGrid.FindByName("UserEmail");
 
                     if (emailUser == null)
                     {
@@ -581,7 +573,7 @@ public partial class MainPage : ContentPage
                 var scheduleTransfer = ServiceProvider.GetService<IScheduleTransferLocal>();
                 await scheduleTransfer.CreateAsync(currentProject.ProjectUserToken, TransferTypes.UPLOAD, byteRequired, ShareProjectMessage.Text, true);
 
-                AddUpdloadDownloadAvailable(currentProject);
+                AddUploadDownloadAvailable(currentProject);
             }
 
             // The selected folder is cleared so the share page starts empty the next time it is
@@ -617,12 +609,10 @@ public partial class MainPage : ContentPage
         }
         catch (Exception ex)
         {
-            var logger = _logger;
-
             try
             {
                 // Logging failures are swallowed so that the user still sees the alert below.
-                logger?.Log("Error OnShareProjectShareButtonClickedAsync. " + ex.Message);
+                _logger?.Log("Error OnShareProjectShareButtonClickedAsync. " + ex.Message);
             }
             catch
             {
@@ -834,11 +824,9 @@ public partial class MainPage : ContentPage
         }
         catch (Exception ex)
         {
-            var logger = _logger;
-
             try
             {
-                logger?.Log("Error OnSubscribButtonClicked. " + ex.Message);
+                _logger?.Log("Error OnSubscribButtonClicked. " + ex.Message);
             }
             catch
             {

@@ -80,7 +80,7 @@ public partial class MainPage
                                 if (uploadAmount <= 0 && downloadAmount <= 0)
                                     continue;
 
-                                currUpdown = MainThread.InvokeOnMainThreadAsync(() => AddUpdloadDownloadAvailable(currProject)).GetAwaiter().GetResult();
+                                currUpdown = MainThread.InvokeOnMainThreadAsync(() => AddUploadDownloadAvailable(currProject)).GetAwaiter().GetResult();
                             }
                             else if (uploadAmount <= 0 && downloadAmount <= 0 && currUpdown.UploadData.TransferAmount == 0 && currUpdown.DownloadData.TransferAmount == 0)
                             {
