@@ -17,9 +17,9 @@ internal class DeviceTokenRetriever : IDeviceTokenRetriever
 
     #region Constructors
 
-    public DeviceTokenRetriever(IDataAccessor _dataAccessor)
+    public DeviceTokenRetriever(IDataAccessor dataAccessor)
     {
-        this._dataAccessor = _dataAccessor;
+        _dataAccessor = dataAccessor;
     }
 
     #endregion

@@ -16,9 +16,9 @@ internal class DeviceTokenStore : IDeviceTokenStore
 
     #region Constructors
 
-    public DeviceTokenStore(IDataAccessor _dataAccessor)
+    public DeviceTokenStore(IDataAccessor dataAccessor)
     {
-        this._dataAccessor = _dataAccessor;
+        _dataAccessor = dataAccessor;
     }
 
     #endregion

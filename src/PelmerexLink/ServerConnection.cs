@@ -103,8 +103,8 @@ public class ServerConnection
         }
     }
 
-    public Task<DownloadItemList> GetDownloadItemsAsync(string projectUserToken, string token, Settings? settings = null) =>
-        SendAsync<DownloadItemList>(HttpMethod.Get, $"api/links/{projectUserToken}/downloads?token={Uri.EscapeDataString(token)}", null, settings);
+    public Task<DownloadItemList> GetDownloadItemsAsync(string projectUserToken, string downloadItemToken, Settings? settings = null) =>
+        SendAsync<DownloadItemList>(HttpMethod.Get, $"api/links/{projectUserToken}/downloads?token={Uri.EscapeDataString(downloadItemToken)}", null, settings);
 
     public Task CompleteDownloadItemsAsync(string projectUserToken, IEnumerable<string> itemTokens, Settings? settings = null) =>
         SendAsync(HttpMethod.Post, $"api/links/{projectUserToken}/downloads/done", new { itemTokens }, settings);

@@ -8,10 +8,10 @@ internal class DeviceTokenModel
 {
     #region Constructors
 
-    public DeviceTokenModel(string _deviceToken, string _encryptionKey)
+    public DeviceTokenModel(string deviceToken, string encryptionKey)
     {
-        DeviceToken = _deviceToken;
-        EncryptionKey = _encryptionKey;
+        DeviceToken = deviceToken;
+        EncryptionKey = encryptionKey;
     }
 
     #endregion

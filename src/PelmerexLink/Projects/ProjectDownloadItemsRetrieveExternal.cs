@@ -33,9 +33,9 @@ public class ProjectDownloadItemsRetrieveExternal : IProjectDownloadItemsRetriev
 
     public async Task RetrieveAsync(ProjectModel project, Settings settings)
     {
-        var token = _dataAccessor.Rows("SELECT DownloadItemToken FROM zp_Project WHERE ProjectUserToken = $token;", ("$token", project.ProjectUserToken))
+        var downloadItemToken = _dataAccessor.Rows("SELECT DownloadItemToken FROM zp_Project WHERE ProjectUserToken = $token;", ("$token", project.ProjectUserToken))
             .Select(row => row.Text("DownloadItemToken")).FirstOrDefault() ?? string.Empty;
-        var list = await _server.GetDownloadItemsAsync(project.ProjectUserToken, token, settings);
+        var list = await _server.GetDownloadItemsAsync(project.ProjectUserToken, downloadItemToken, settings);
         var requests = list.Items.Select(item => LocalData.Request(
                 "INSERT INTO zp_DownloadItem (ProjectUserToken, ItemToken, ItemType, RelativePath, Status, Size, ModifiedDate) " +
                 "VALUES ($token, $itemToken, $itemType, $path, $status, $size, $modified) " +
