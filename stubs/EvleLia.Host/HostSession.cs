@@ -242,9 +242,9 @@ public sealed class HostSession : IPlatformApplication, IBrowser, IFileSystem, I
             return;
         }
         var children = ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().ToList();
-        var rowsOf = element is Layout && BindableLayout.GetItemsSource(element) != null;
+        var childrenAreRows = element is Layout && BindableLayout.GetItemsSource(element) != null;
         for (var i = 0; i < children.Count; i++)
-            Describe(children[i], rowsOf ? $"{prefix}{element.StyleId}[{i}] " : prefix, text);
+            Describe(children[i], childrenAreRows ? $"{prefix}{element.StyleId}[{i}] " : prefix, text);
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ public record UserEvent(string ProjectUserToken, string ExternalToken, bool IsAc
 /// <summary>
 /// The headers of a call: device token, device name, login token.
 /// </summary>
-public record Caller(string Device, string DeviceName, string Login);
+public record Caller(string DeviceToken, string DeviceName, string LoginToken);
 
 public record LoginRequest(string? Email, string? Password);
 

@@ -65,27 +65,27 @@ public static class Program
         app.MapPost("/api/projects", (RegisterRequest request, HttpContext context) => state.Register(request, Who(context)));
         app.MapPost("/api/projects/attach", (AttachRequest request, HttpContext context) => state.Attach(request, Who(context)));
         app.MapPost("/api/storage", (StorageRequest request, HttpContext context) => state.Storage(request, Who(context)));
-        app.MapPut("/api/links/{put}/users", (string put, UsersRequest request, HttpContext context) => state.UpdateUsers(put, request, Who(context)));
-        app.MapDelete("/api/links/{put}", (string put, HttpContext context) => state.Remove(put, Who(context)));
+        app.MapPut("/api/links/{projectUserToken}/users", (string projectUserToken, UsersRequest request, HttpContext context) => state.UpdateUsers(projectUserToken, request, Who(context)));
+        app.MapDelete("/api/links/{projectUserToken}", (string projectUserToken, HttpContext context) => state.Remove(projectUserToken, Who(context)));
 
-        app.MapPost("/api/links/{put}/validate", (string put, ValidateRequest request, HttpContext context) => state.Validate(put, request, Who(context)));
-        app.MapPut("/api/links/{put}/file", async (string put, string path, DateTime modified, HttpContext context) =>
+        app.MapPost("/api/links/{projectUserToken}/validate", (string projectUserToken, ValidateRequest request, HttpContext context) => state.Validate(projectUserToken, request, Who(context)));
+        app.MapPut("/api/links/{projectUserToken}/file", async (string projectUserToken, string path, DateTime modified, HttpContext context) =>
         {
             using var content = new MemoryStream();
             await context.Request.Body.CopyToAsync(content);
-            return state.Upload(put, path, modified, content.ToArray(), Who(context));
+            return state.Upload(projectUserToken, path, modified, content.ToArray(), Who(context));
         });
-        app.MapGet("/api/links/{put}/file", (string put, string path, HttpContext context) =>
+        app.MapGet("/api/links/{projectUserToken}/file", (string projectUserToken, string path, HttpContext context) =>
         {
-            var (content, modified) = state.Download(put, path, Who(context));
+            var (content, modified) = state.Download(projectUserToken, path, Who(context));
             context.Response.Headers["Modified"] = modified.ToString("o");
             return Results.Bytes(content, "application/octet-stream");
         });
-        app.MapPost("/api/links/{put}/deleted", (string put, PathsRequest request, HttpContext context) => state.Delete(put, request, Who(context)));
-        app.MapGet("/api/links/{put}/downloads", (string put, string? token, HttpContext context) => state.Downloads(put, token, Who(context)));
-        app.MapPost("/api/links/{put}/downloads/done", (string put, ItemTokensRequest request, HttpContext context) => state.DownloadsDone(put, request, Who(context)));
-        app.MapPost("/api/links/{put}/activity", (string put, ActivityRequest request, HttpContext context) => state.AddActivity(put, request, Who(context)));
-        app.MapGet("/api/links/{put}/activity", (string put, HttpContext context) => state.Activity(put, Who(context)));
+        app.MapPost("/api/links/{projectUserToken}/deleted", (string projectUserToken, PathsRequest request, HttpContext context) => state.Delete(projectUserToken, request, Who(context)));
+        app.MapGet("/api/links/{projectUserToken}/downloads", (string projectUserToken, string? token, HttpContext context) => state.Downloads(projectUserToken, token, Who(context)));
+        app.MapPost("/api/links/{projectUserToken}/downloads/done", (string projectUserToken, ItemTokensRequest request, HttpContext context) => state.DownloadsDone(projectUserToken, request, Who(context)));
+        app.MapPost("/api/links/{projectUserToken}/activity", (string projectUserToken, ActivityRequest request, HttpContext context) => state.AddActivity(projectUserToken, request, Who(context)));
+        app.MapGet("/api/links/{projectUserToken}/activity", (string projectUserToken, HttpContext context) => state.Activity(projectUserToken, Who(context)));
         app.MapGet("/api/realtime", (HttpContext context) => state.Realtime(Who(context)));
 
         // Test only: the billing stand-in answers unpaid until a test sets the subscription.

@@ -75,14 +75,14 @@ public class ServerState
 
     public object Logout(Caller caller) => Locked(() =>
     {
-        _logins.Remove(caller.Login);
+        _logins.Remove(caller.LoginToken);
         return new { };
     });
 
-    public object GetUser(Caller caller) => Locked(() => UserOf(RequireLogin(caller), caller.Login, caller));
+    public object GetUser(Caller caller) => Locked(() => UserOf(RequireLogin(caller), caller.LoginToken, caller));
 
     public object Sso(Caller caller) => Locked(() =>
-        _logins.ContainsKey(caller.Login) ? new { token = Guid.NewGuid().ToString() } : throw new ApiException("LOGINFAIL"));
+        _logins.ContainsKey(caller.LoginToken) ? new { token = Guid.NewGuid().ToString() } : throw new ApiException("LOGINFAIL"));
 
     public object SetSubscription(SubscriptionRequest request) => Locked(() =>
     {
@@ -105,14 +105,14 @@ public class ServerState
         }
 
         var folder = request.Folder ?? string.Empty;
-        var link = _links.FirstOrDefault(item => Active(item) && item.DeviceToken == caller.Device && item.Folder == folder);
+        var link = _links.FirstOrDefault(item => Active(item) && item.DeviceToken == caller.DeviceToken && item.Folder == folder);
         if (link == null)
         {
             var project = new Project { DisplayName = request.DisplayName ?? Path.GetFileName(folder.TrimEnd('/')), OwnerEmail = user.Email, ProjectType = request.ProjectType };
             var owner = new Member { Project = project, Email = user.Email, ShareType = 2, DeviceName = caller.DeviceName };
             project.Members.Add(owner);
             _projects.Add(project);
-            link = new Link { Member = owner, DeviceToken = caller.Device, DeviceName = caller.DeviceName, Folder = folder };
+            link = new Link { Member = owner, DeviceToken = caller.DeviceToken, DeviceName = caller.DeviceName, Folder = folder };
             _links.Add(link);
         }
         else if (!IsOwnerLink(link) || link.Member.Email != user.Email)
@@ -130,10 +130,10 @@ public class ServerState
         var member = _projects.Where(project => !project.Removed).SelectMany(project => project.Members)
             .FirstOrDefault(item => !item.Removed && item.AccessToken != string.Empty && item.AccessToken.Equals(accessToken, IgnoreCase))
             ?? throw new ApiException("INVALID");
-        var link = _links.FirstOrDefault(item => Active(item) && item.Member == member && item.DeviceToken == caller.Device);
+        var link = _links.FirstOrDefault(item => Active(item) && item.Member == member && item.DeviceToken == caller.DeviceToken);
         if (link == null)
         {
-            link = new Link { Member = member, DeviceToken = caller.Device, DeviceName = caller.DeviceName };
+            link = new Link { Member = member, DeviceToken = caller.DeviceToken, DeviceName = caller.DeviceName };
             _links.Add(link);
             if (member.ShareType != 0)
             {
@@ -187,7 +187,7 @@ public class ServerState
 
     public object Storage(StorageRequest request, Caller caller) => Locked(() =>
     {
-        var user = _logins.GetValueOrDefault(caller.Login);
+        var user = _logins.GetValueOrDefault(caller.LoginToken);
         var account = string.IsNullOrEmpty(request.ProjectUserToken)
             ? (user ?? throw new ApiException("LOGINTOKEN")).Account
             : AccountOf(RequireLink(request.ProjectUserToken, caller).Project);
@@ -209,7 +209,7 @@ public class ServerState
 
     public object Validate(string projectUserToken, ValidateRequest request, Caller caller) => Locked(() =>
     {
-        var link = _links.FirstOrDefault(item => item.Token == projectUserToken && item.DeviceToken == caller.Device);
+        var link = _links.FirstOrDefault(item => item.Token == projectUserToken && item.DeviceToken == caller.DeviceToken);
         string result;
         if (link == null || !Active(link))
         {
@@ -317,24 +317,24 @@ public class ServerState
 
     public object Realtime(Caller caller) => Locked(() =>
     {
-        var device = Device(caller.Device);
-        var projects = _links.Where(item => Active(item) && item.DeviceToken == caller.Device)
+        var device = Device(caller.DeviceToken);
+        var projects = _links.Where(item => Active(item) && item.DeviceToken == caller.DeviceToken)
             .Select(item => new { projectUserToken = item.Token, downloadAmount = item.Pending.Values.Sum(pending => Math.Max(pending.Size, 1)) }).ToList();
         var users = device.Users.ToList();
         device.Users.Clear();
         var data = new Dictionary<string, string>();
-        if (caller.Login != string.Empty)
+        if (caller.LoginToken != string.Empty)
         {
-            if (!_logins.TryGetValue(caller.Login, out var user))
+            if (!_logins.TryGetValue(caller.LoginToken, out var user))
             {
                 data["Logout"] = "True";
             }
             else
             {
                 var subscription = Subscribed(user) ? "Active" : "Inactive";
-                if (device.Told != caller.Login + subscription)
+                if (device.Told != caller.LoginToken + subscription)
                 {
-                    device.Told = caller.Login + subscription;
+                    device.Told = caller.LoginToken + subscription;
                     data["Subscription"] = subscription;
                 }
             }
@@ -359,7 +359,7 @@ public class ServerState
 
     private string NameOf(string email) => Find(email)?.DisplayName ?? email;
 
-    private AccountRow RequireLogin(Caller caller) => _logins.GetValueOrDefault(caller.Login) ?? throw new ApiException("LOGINTOKEN");
+    private AccountRow RequireLogin(Caller caller) => _logins.GetValueOrDefault(caller.LoginToken) ?? throw new ApiException("LOGINTOKEN");
 
     private bool Subscribed(AccountRow account) => _subscriptions.GetValueOrDefault(account.Account);
 
@@ -375,7 +375,7 @@ public class ServerState
     private static bool IsOwnerLink(Link link) => link.Member.Email == link.Project.OwnerEmail;
 
     private Link RequireLink(string projectUserToken, Caller caller) =>
-        _links.FirstOrDefault(item => item.Token == projectUserToken && item.DeviceToken == caller.Device && Active(item))
+        _links.FirstOrDefault(item => item.Token == projectUserToken && item.DeviceToken == caller.DeviceToken && Active(item))
         ?? throw new ApiException("FAIL_ProjectUnavailable");
 
     private Link RequireWriter(string projectUserToken, Caller caller)
@@ -402,7 +402,7 @@ public class ServerState
 
     private UserResult UserOf(AccountRow account, string loginToken, Caller caller) => new(account.Email, account.DisplayName, loginToken,
         account.Owner, Subscribed(account), _uploaders.Contains(account.Email),
-        _links.Where(item => Active(item) && item.DeviceToken == caller.Device && IsOwnerLink(item) && item.Member.Email == account.Email)
+        _links.Where(item => Active(item) && item.DeviceToken == caller.DeviceToken && IsOwnerLink(item) && item.Member.Email == account.Email)
             .Select(item => item.Token).ToList());
 
     private List<ProjectUserResult> UsersOf(Link link) => link.Project.Members.Where(item => !item.Removed && item != link.Member)

@@ -9,7 +9,7 @@ namespace EvleLia.Tests;
 [Collection(AppCollection.Name)]
 public class AccountTests
 {
-    internal static Task<string> LogInAsync(AppSession app, string email, string password, string until = "Button LogInOut: Log Out") =>
+    internal static Task<string> SubmitLoginAsync(AppSession app, string email, string password, string until = "Button LogInOut: Log Out") =>
         app.UntilAsync(until, $"type Login_Email {email}", $"type Login_Password {password}", "click LoginButton");
 
     [Fact]
@@ -48,12 +48,12 @@ public class AccountTests
         Assert.Contains("Button LoginButton: Log In", output);
 
         // A member without a subscription is told to ask the owner; only the owner gets the button.
-        output = await LogInAsync(app, "member1@example.com", "member1-pass", "Please ask the owner");
+        output = await SubmitLoginAsync(app, "member1@example.com", "member1-pass", "Please ask the owner");
         Assert.DoesNotContain("SubscriptionButton", output);
         await app.UntilAsync("ALERT Log Out", "click LogInOut");
         await app.UntilAsync("Guest User", "answer yes");
 
-        output = await LogInAsync(app, "owner@example.com", "owner-pass", "Button SubscriptionButton: Subscribe");
+        output = await SubmitLoginAsync(app, "owner@example.com", "owner-pass", "Button SubscriptionButton: Subscribe");
         Assert.DoesNotContain("BrowseButton", output);
         var url = Regex.Match(await app.UntilAsync("OPEN URL", "click SubscriptionButton"), @"OPEN URL (\S+)").Groups[1].Value;
         Assert.Matches($"^https://{Regex.Escape(app.Setting("WEBSITEACCOUNTURL"))}/appsso\\?commandtoken=[0-9a-f-]{{36}}" +
@@ -77,7 +77,7 @@ public class AccountTests
         UserModel User() => app.Service<IRetrieveUser>().RetrieveUserData();
 
         Assert.Equal("LOGINFAIL", await auto.AuthenticateAsync(User(), "mybilling", settings));
-        await LogInAsync(app, "owner@example.com", "owner-pass");
+        await SubmitLoginAsync(app, "owner@example.com", "owner-pass");
         var user = User();
         Assert.True(Guid.TryParse(await auto.AuthenticateAsync(user, "mybilling", settings), out _));
 

@@ -3,7 +3,7 @@ namespace EvleLia.Tests;
 [Collection(AppCollection.Name)]
 public class StartTests
 {
-    const string Old = "0A0A0A0A-0000-0000-0000-000000000000";
+    const string OldVersionToken = "0A0A0A0A-0000-0000-0000-000000000000";
 
     [Fact]
     public async Task FreshStartShowsLicenceAndAcceptingOpensMainPage()
@@ -39,7 +39,7 @@ public class StartTests
     public async Task OlderVersionTokenOpensUpdatePageWhichStoresVersionAndGoesOn()
     {
         await using var server = await TestServer.StartAsync();
-        await using var app = await AppSession.StartAsync(server, null, false, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"));
+        await using var app = await AppSession.StartAsync(server, null, false, ("VERSIONTOKEN", OldVersionToken), ("VERSIONNO", "0.9.0"));
 
         // The licence is not accepted yet: the update page goes on to it.
         Assert.Contains("PAGE EULAPage", await app.UntilAsync("PAGE EULAPage"));
@@ -48,7 +48,7 @@ public class StartTests
         await app.DisposeAsync();
 
         // Accepted: on to the main page.
-        await using var again = await AppSession.StartAsync(server, app.Home, true, ("VERSIONTOKEN", Old), ("VERSIONNO", "0.9.0"), ("EULA", "accepted"));
+        await using var again = await AppSession.StartAsync(server, app.Home, true, ("VERSIONTOKEN", OldVersionToken), ("VERSIONNO", "0.9.0"), ("EULA", "accepted"));
         await again.UntilAsync("PAGE MainPage");
         Assert.Equal(AppSession.VersionToken, again.Setting("VERSIONTOKEN"));
         Assert.Equal("1.0.0", again.Setting("VERSIONNO"));

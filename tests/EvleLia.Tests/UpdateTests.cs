@@ -11,24 +11,24 @@ namespace EvleLia.Tests;
 [Collection(AppCollection.Name)]
 public class UpdateTests
 {
-    const string Newer = "11111111-2222-3333-4444-555555555555";
+    const string NewerVersionToken = "11111111-2222-3333-4444-555555555555";
     const string StartPrompt = "ALERT Check for Updates: A new version of Pelmerex is available. Do you want to update now? [Yes/No]";
 
     [Fact]
     public async Task UpdateCheckComparesLatestTokenAndOutOfDateAnswerIsRaised()
     {
         await using var server = await TestServer.StartAsync();
-        await using var newer = await TestServer.StartAsync(Newer);
+        await using var newerServer = await TestServer.StartAsync(NewerVersionToken);
         await using var app = await AppSession.StartAsync(server);
         var checker = app.Service<IUpdateChecker>();
         var settings = app.Service<ISettingsLoader>().LoadSettings();
 
         Assert.False((await checker.CheckForUpdateAsync(settings)).UpdateRequired);
 
-        settings.StatusWebserviceConnection.EndPoint = newer.BaseAddress + "PelmerexStatus/PelmerexStatus.asmx";
+        settings.StatusWebserviceConnection.EndPoint = newerServer.BaseAddress + "PelmerexStatus/PelmerexStatus.asmx";
         var check = await checker.CheckForUpdateAsync(settings);
         Assert.True(check.UpdateRequired);
-        Assert.Equal(Newer, check.TargetUpdateToken);
+        Assert.Equal(NewerVersionToken, check.TargetUpdateToken);
         await Assert.ThrowsAsync<PelmerexOutOfDateException>(() =>
             app.Service<ILoginUser>().LogInAsync("owner@example.com", "owner-pass", settings));
     }
@@ -40,7 +40,7 @@ public class UpdateTests
         var update = Path.Combine(home, "Documents", "Pelmerex", "PelmerexTemp", "Update");
         Directory.CreateDirectory(update);
         File.WriteAllText(Path.Combine(update, "Pelmerex.pkg"), "an earlier download");
-        await using var server = await TestServer.StartAsync(Newer);
+        await using var server = await TestServer.StartAsync(NewerVersionToken);
         await using var app = await AppSession.StartAsync(server, home);
 
         await app.UntilAsync(StartPrompt);
@@ -75,7 +75,7 @@ public class UpdateTests
         await server.StartAsync();
         await using var app = await AppSession.StartAsync(null, settings: ("STATUSENDPOINT", server.Urls.First() + "/PelmerexStatus/PelmerexStatus.asmx"));
 
-        await LogInAsync(app, "owner@example.com", "owner-pass", "ALERT Log In: The Pelmerex server could not be reached. HTTP 503 [OK]");
+        await SubmitLoginAsync(app, "owner@example.com", "owner-pass", "ALERT Log In: The Pelmerex server could not be reached. HTTP 503 [OK]");
         Assert.Contains("Button LoginButton: Log In\n", await app.RunAsync("show"));
 
         var output = await app.UntilAsync("ALERT", "click Menu_AttachProject", "type AccessToken token", "pick " + TestData.Folder("Beta"), "click AttachProjectButton");
@@ -86,19 +86,19 @@ public class UpdateTests
     [Fact]
     public async Task OutOfDateLoginDownloadsInstallerAndQuits()
     {
-        await using var server = await TestServer.StartAsync(Newer);
+        await using var server = await TestServer.StartAsync(NewerVersionToken);
         await using var app = await AppSession.StartAsync(server);
         await app.UntilAsync(StartPrompt);
         await app.RunAsync("answer no");
 
-        await LogInAsync(app, "owner@example.com", "owner-pass",
+        await SubmitLoginAsync(app, "owner@example.com", "owner-pass",
             "ALERT Log In: This version of Pelmerex is out of date. Do you want to update now? [Yes/No]");
         Assert.Null(app.Scalar("SELECT Email FROM zp_User"));
         await app.RunAsync("answer yes");
         await app.Host.Ended.WaitAsync(TimeSpan.FromSeconds(20));
 
         using var client = new HttpClient();
-        var installer = await client.GetByteArrayAsync($"{server.BaseAddress}Pelmerex%20Updates/{Newer}/Mac/Pelmerex.pkg");
+        var installer = await client.GetByteArrayAsync($"{server.BaseAddress}Pelmerex%20Updates/{NewerVersionToken}/Mac/Pelmerex.pkg");
         Assert.Equal(installer, File.ReadAllBytes(Path.Combine(app.Documents, "Pelmerex", "PelmerexTemp", "Update", "Pelmerex.pkg")));
         var output = await app.RunAsync("show");
         Assert.Contains("Preparing update…", output);
