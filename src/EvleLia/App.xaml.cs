@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using LorraLix.Data;
-using LorraLix.Models;
 using Path = System.IO.Path;
 
 

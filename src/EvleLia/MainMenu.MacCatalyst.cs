@@ -1,12 +1,9 @@
-using System.Diagnostics;
-using System.Web;
 using EvleLia.Controls;
 using EvleLia.Helper;
 using EvleLia.Models;
 using PelmerexLink.Models;
 using PelmerexLink.Projects;
 using EvleLia.PlatformsInterfaces;
-using LorraLix.Logging;
 using PelmerexLink.Product;
 using LorraLix.Exceptions;
 

@@ -6,7 +6,6 @@ using PelmerexLink.Models;
 using PelmerexLink.Projects;
 using PelmerexLink.Transfers;
 using PelmerexProcessor.Transfer.Models;
-using LorraLix.Logging;
 using PelmerexWorkController.Models;
 
 namespace EvleLia

@@ -9,7 +9,6 @@ using PelmerexLink.Helper;
 using PelmerexLink.Models;
 using PelmerexLink.Product;
 using PelmerexLink.User;
-using LorraLix.Logging;
 using LorraLix.Exceptions;
 
 #if MACCATALYST

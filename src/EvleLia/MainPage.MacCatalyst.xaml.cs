@@ -18,7 +18,6 @@ using LorraLix.Exceptions;
 using LorraLix.Logging;
 using PelmerexWorkController;
 using PelmerexWorkController.Models;
-using Color = Microsoft.Maui.Graphics.Color;
 
 namespace EvleLia;
 

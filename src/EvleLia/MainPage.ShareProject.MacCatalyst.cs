@@ -6,11 +6,9 @@ using PelmerexLink.Helper;
 using PelmerexLink.Language;
 using PelmerexLink.Models;
 using PelmerexLink.Product;
-using PelmerexLink.Product.Models;
 using PelmerexLink.Projects;
 using PelmerexLink.Transfers;
 using LorraLix.Exceptions;
-using LorraLix.Logging;
 
 namespace EvleLia;
 

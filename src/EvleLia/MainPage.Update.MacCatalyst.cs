@@ -1,10 +1,4 @@
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using PelmerexLink.Language;
-using PelmerexLink.Models;
-using PelmerexProcessor;
-using LorraLix.Models;
-using PelmerexWorkController;
 
 namespace EvleLia
 {

@@ -1,27 +1,8 @@
-using Microsoft.Extensions.Logging;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
-using Microsoft.Maui.Storage;
-using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Layouts;
 using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
 using System.Collections.Generic;
 using System.Linq;
-using EvleLia.Controls;
-using EvleLia.Helper;
-using EvleLia.Models;
-using PelmerexLink.Helper;
-using PelmerexLink.Models;
-using PelmerexLink.Transfers;
 using PelmerexProcessor.Transfer.Models;
-using LorraLix.Models;
-using LorraLix.Logging;
 using PelmerexWorkController.Models;
-using Color = Microsoft.Maui.Graphics.Color;
-using System.Collections.Concurrent;
-using System.Web;
-using Microsoft.Maui.Platform;
 
 namespace EvleLia;
 

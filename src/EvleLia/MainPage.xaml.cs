@@ -1,20 +1,12 @@
-using Microsoft.Extensions.DependencyInjection;
-
-using PelmerexLink;
 using PelmerexLink.Language;
 using PelmerexLink.Models;
-using PelmerexProcessor;
 
-using LorraLix;
 using LorraLix.Logging;
 using LorraLix.Models;
-using LorraLix.Models.Configurations;
 
 using PelmerexWorkController;
 
 using EvleLia.Models;
-
-using static PelmerexLink.Language.UILanguageEnglish;
 
 
 
