@@ -638,8 +638,7 @@ public partial class MainPage : ContentPage
             }
 
             // A true result rejects the folder, and the user is shown the folder-space message.
-            bool valueReturn = CheckFolderSpaces(pickedFolder);
-            if (valueReturn)
+            if (CheckFolderSpaces(pickedFolder))
             {
                 await DisplayAlert(_uiLanguage.GetDisplayText("Attach_Attach_Title"),
                     _uiLanguage.GetDisplayText("ShareFolderFolderSpace_Label_Main"),
